@@ -1,0 +1,56 @@
+using MT4;
+using System;
+using System.Runtime.ExceptionServices;
+using static Elviria.MT4Net.Module1;
+namespace Elviria.MT4Net
+{
+	public class PluginInfo : IDisposable
+	{
+		private unsafe MT4.PluginInfo* m_plugin_info = null;
+		public unsafe uint Version
+		{
+			get
+			{
+				// Reinterpreted as uint with no overflow check, so the full 32-bit range
+				// round-trips.
+				return (unchecked((uint)(*(int*)((IntPtr)m_plugin_info + 128))));
+			}
+			set
+			{
+				*(int*)((IntPtr)m_plugin_info + 128) = (int)value;
+			}
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual unsafe void Dispose(bool disposing)
+		{
+			if (disposing) {
+				// Disposal frees this pointer even when it came from ConPlugin.Info and points
+				// inside a larger block.
+				delete((void*)m_plugin_info);
+				m_plugin_info = null;
+			}
+			else {
+				delete((void*)m_plugin_info);
+				m_plugin_info = null;
+			}
+		}
+
+		/// <summary>Dispose the wrapper</summary>
+		public void Dispose() 
+		{
+			Dispose(true);
+			System.GC.SuppressFinalize(this);
+		}
+
+		public unsafe MT4.PluginInfo* ToAPI()
+		{
+			return m_plugin_info;
+		}
+
+		~PluginInfo()
+		{
+			Dispose(false);
+		}
+	}
+}
