@@ -39,30 +39,29 @@ internal class WrapperGlobals
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool HasManagerInterface(CManager* manager)
     {
-        // The manager interface pointer is stored as a 32-bit value at byte offset 4 of CManager,
-        // so this layout holds only for a 32-bit process; zero means no interface was created.
-        return *(int*)((byte*)manager + 4) != 0;
+        // The manager interface pointer is stored at byte offset 4 of CManager; zero means no
+        // interface was created.
+        return *(IntPtr*)((byte*)manager + 4) != IntPtr.Zero;
     }
 
     internal unsafe static MT4.CManagerInterface* GetManagerInterface(CManager* manager)
     {
-        // Reads the same 32-bit slot at offset 4 and casts it; callers should check
+        // Reads the same pointer slot at offset 4 and casts it; callers should check
         // HasManagerInterface first, since a zero slot yields a null interface pointer.
-        return (MT4.CManagerInterface*)*(int*)((byte*)manager + 4);
+        return (MT4.CManagerInterface*)*(IntPtr*)((byte*)manager + 4);
     }
 
     internal unsafe static MT4.PluginCfg* GetPluginParams(MT4.ConPluginParam* ptr)
     {
-        // The plugin config array pointer sits at byte offset 904 of ConPluginParam and is read as
-        // a 32-bit address, so this too assumes a 32-bit layout.
-        return (MT4.PluginCfg*)*(int*)((byte*)ptr + 904);
+        // The plugin config array pointer sits at byte offset 904 of ConPluginParam.
+        return (MT4.PluginCfg*)*(IntPtr*)((byte*)ptr + 904);
     }
 
     internal unsafe static sbyte* GetNewsBody(MT4.NewsTopic* ptr)
     {
-        // The news body pointer lives at byte offset 616 of NewsTopic, with its length in the next
-        // 4 bytes at offset 620.
-        return (sbyte*)*(int*)((byte*)ptr + 616);
+        // The news body pointer lives at byte offset 616 of NewsTopic, with its length in the 4
+        // bytes after it.
+        return (sbyte*)*(IntPtr*)((byte*)ptr + 616);
     }
 
     /// <summary>
@@ -71,15 +70,15 @@ internal class WrapperGlobals
     /// </summary>
     internal unsafe static void SetNewsBody(MT4.NewsTopic* ptr, sbyte* body, int len)
     {
-        *(int*)((byte*)ptr + 616) = (int)body;
-        *(int*)((byte*)ptr + 620) = len;
+        *(IntPtr*)((byte*)ptr + 616) = (IntPtr)body;
+        *(int*)((byte*)ptr + 616 + sizeof(IntPtr)) = len;
     }
 
     internal unsafe static IPumpingHandler GetPumpingHandler(void* param)
     {
-        // The param block starts with a 32-bit GCHandle value; converting it back gives the
+        // The param block starts with a GCHandle value; converting it back gives the
         // handler object that was pinned by handle when pumping was registered.
-        IntPtr intPtr = new IntPtr(*(int*)param);
+        IntPtr intPtr = *(IntPtr*)param;
         // The handle must still be allocated here; if it was freed before the server stopped
         // calling back, Target cannot return the registered handler.
         GCHandle gCHandle = (GCHandle)intPtr;
@@ -90,7 +89,7 @@ internal class WrapperGlobals
     {
         // Same layout as GetPumpingHandler, but the handle's target must be a PumpingDelegates
         // instance, otherwise the cast throws.
-        IntPtr intPtr = new IntPtr(*(int*)param);
+        IntPtr intPtr = *(IntPtr*)param;
         GCHandle gCHandle = (GCHandle)intPtr;
         return (PumpingDelegates)gCHandle.Target;
     }

@@ -15,6 +15,11 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private MT4.ConGroup* m_con_group;
 
+		public unsafe ConGroup(MT4.ConGroup* record)
+		{
+			m_con_group = record;
+		}
+
 		public bool Enable
 		{
 			// The native flags are ints. Any nonzero value reads as true, and the setter always

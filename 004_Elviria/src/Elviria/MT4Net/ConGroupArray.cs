@@ -15,6 +15,12 @@ namespace Elviria.MT4Net
 		/// First element of a native group array. It is null until set and after freeing.
 		/// </summary>
 		private MT4.ConGroup* m_con_group_array;
+
+		public unsafe ConGroupArray(MT4.ConGroup* array, int size)
+		{
+			m_con_group_array = array;
+			m_array_size = size;
+		}
 		/// <summary>
 		/// Count bounding every index and enumeration.
 		/// </summary>

@@ -7,6 +7,11 @@ namespace Elviria.MT4Net
 	public class ConPlugin : IDisposable
 	{
 		private unsafe MT4.ConPlugin* m_con_plugin = null;
+
+		public unsafe ConPlugin(MT4.ConPlugin* record)
+		{
+			m_con_plugin = record;
+		}
 		public unsafe PluginInfo Info
 		{
 			get

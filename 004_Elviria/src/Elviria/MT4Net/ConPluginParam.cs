@@ -11,6 +11,11 @@ namespace Elviria.MT4Net
 	{
 		private MT4.ConPluginParam* m_con_plugin_param;
 
+		public unsafe ConPluginParam(MT4.ConPluginParam* record)
+		{
+			m_con_plugin_param = record;
+		}
+
 		public ConPlugin Plugin
 		{
 			// The plugin field is embedded in this structure, so the returned wrapper addresses

@@ -10,6 +10,11 @@ namespace Elviria.MT4Net
         /// </summary>
         unsafe MT4.ConSymbol* m_con_symbol;
 
+        public unsafe ConSymbol(MT4.ConSymbol* record)
+        {
+            m_con_symbol = record;
+        }
+
         /// <summary>
         /// Plain pass-through: the value written is stored unchanged in the native field.
         /// </summary>

@@ -15,6 +15,11 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private MT4.DailyReport* m_daily_report;
 
+		public unsafe DailyReport(MT4.DailyReport* record)
+		{
+			m_daily_report = record;
+		}
+
 		public int Login
 		{
 			get { return m_daily_report->m_login; }

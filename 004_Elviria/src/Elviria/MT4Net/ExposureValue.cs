@@ -13,6 +13,11 @@ namespace Elviria.MT4Net
 		/// </summary>
 		unsafe MT4.ExposureValue*  m_exposure_value;
 
+		public unsafe ExposureValue(MT4.ExposureValue* record)
+		{
+			m_exposure_value = record;
+		}
+
 
 		public double Clients
 		{

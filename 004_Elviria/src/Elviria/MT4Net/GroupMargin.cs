@@ -15,6 +15,11 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private MT4.ConGroupMargin* m_group_margin;
 
+		public unsafe GroupMargin(MT4.ConGroupMargin* record)
+		{
+			m_group_margin = record;
+		}
+
 		public double SwapLong
 		{
 			get { return m_group_margin->m_swap_long; }

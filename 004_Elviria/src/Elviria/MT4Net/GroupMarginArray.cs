@@ -15,6 +15,12 @@ namespace Elviria.MT4Net
 		/// Start of a native array of group margin structures. It is null until set.
 		/// </summary>
 		private MT4.ConGroupMargin* m_group_margin_array;
+
+		public unsafe GroupMarginArray(MT4.ConGroupMargin* array, int size)
+		{
+			m_group_margin_array = array;
+			m_array_size = size;
+		}
 		/// <summary>
 		/// Count used to bound indexing and enumeration.
 		/// </summary>

@@ -13,6 +13,11 @@ namespace Elviria.MT4Net
    {
       private MT4.ConSymbolGroup* m_con_symbol_group;
 
+      public unsafe ConSymbolGroup(MT4.ConSymbolGroup* record)
+      {
+         m_con_symbol_group = record;
+      }
+
       public string Name
       {
          get
@@ -213,6 +218,11 @@ namespace Elviria.MT4Net
    {
       private MT4.ConGroupSec* m_group_security;
 
+      public unsafe GroupSecurity(MT4.ConGroupSec* record)
+      {
+         m_group_security = record;
+      }
+
       public bool Show
       {
          // Any nonzero native value reads as true; the setter always stores 1 or 0.
@@ -397,6 +407,12 @@ namespace Elviria.MT4Net
    public unsafe class GroupSecurityArray : IEnumerable<GroupSecurity>, IDisposable
    {
       private MT4.ConGroupSec* m_group_security_array;
+
+      public unsafe GroupSecurityArray(MT4.ConGroupSec* array, int size)
+      {
+         m_group_security_array = array;
+         m_array_size = size;
+      }
       private int m_array_size;
 
       private class GroupSecurityEnumerator : IEnumerator<GroupSecurity>
@@ -520,6 +536,11 @@ namespace Elviria.MT4Net
    public unsafe class TickInfo : IDisposable
    {
       private MT4.TickInfo* m_tick_info;
+
+      public unsafe TickInfo(MT4.TickInfo* record)
+      {
+         m_tick_info = record;
+      }
 
       public DateTime TickTime
       {

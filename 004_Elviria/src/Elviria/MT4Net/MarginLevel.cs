@@ -10,6 +10,11 @@ namespace Elviria.MT4Net
         /// </summary>
         unsafe MT4.MarginLevel* m_margin_level;
 
+        public unsafe MarginLevel(MT4.MarginLevel* record)
+        {
+            m_margin_level = record;
+        }
+
         /// <summary>
         /// Direct pass-through; the account number is not validated here.
         /// </summary>

@@ -10,6 +10,12 @@ namespace Elviria.MT4Net
     public class MarginLevelArray : IEnumerable<MarginLevel>, IDisposable
     {
         unsafe MT4.MarginLevel* m_margin_level_array;
+
+        public unsafe MarginLevelArray(MT4.MarginLevel* array, int size)
+        {
+            m_margin_level_array = array;
+            m_array_size = size;
+        }
         /// <summary>
         /// Number of records; the only bound the indexer and enumerator check.
         /// </summary>

@@ -9,6 +9,11 @@ namespace Elviria.MT4Net
         /// it.
         /// </summary>
         MT4.OnlineRecord* m_online_record;
+
+        public unsafe OnlineRecord(MT4.OnlineRecord* record)
+        {
+            m_online_record = record;
+        }
         
         // ordinal position of user in list (from 0)
         public System.Int32 Counter

@@ -10,6 +10,11 @@ namespace Elviria.MT4Net
 	public class PluginCfg : IDisposable
 	{
 		private unsafe MT4.PluginCfg* m_plugin = null;
+
+		public unsafe PluginCfg(MT4.PluginCfg* record)
+		{
+			m_plugin = record;
+		}
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual unsafe void Dispose(bool disposing)
 		{

@@ -64,6 +64,12 @@ namespace Elviria.MT4Net
 		}
 
 		private unsafe MT4.PluginCfg* m_config_array = null;
+
+		public unsafe PluginCfgArray(MT4.PluginCfg* array, int size)
+		{
+			m_config_array = array;
+			m_config_array_size = size;
+		}
 		private int m_config_array_size;
 		public virtual IEnumerator<PluginCfg> GetEnumerator()
 		{

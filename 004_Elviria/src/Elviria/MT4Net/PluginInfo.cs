@@ -7,6 +7,11 @@ namespace Elviria.MT4Net
 	public class PluginInfo : IDisposable
 	{
 		private unsafe MT4.PluginInfo* m_plugin_info = null;
+
+		public unsafe PluginInfo(MT4.PluginInfo* record)
+		{
+			m_plugin_info = record;
+		}
 		public unsafe uint Version
 		{
 			get

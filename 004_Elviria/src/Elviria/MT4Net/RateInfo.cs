@@ -8,6 +8,11 @@ namespace Elviria.MT4Net
         /// Native bar record; prices are kept as Int32, not as doubles.
         /// </summary>
         MT4.RateInfo* m_rate_info;
+
+        public unsafe RateInfo(MT4.RateInfo* record)
+        {
+            m_rate_info = record;
+        }
         
         // Time
         public System.DateTime RateTime

@@ -131,5 +131,10 @@ namespace Elviria.MT4Net
 			m_request_info = (MT4.RequestInfo*)0;
 		}
 		MT4.RequestInfo *m_request_info;
+
+		public unsafe RequestInfo(MT4.RequestInfo* record)
+		{
+			m_request_info = record;
+		}
 	}
 }

@@ -37,5 +37,10 @@ namespace Elviria.MT4Net
 		}
 
 		MT4.ServerLog *m_server_log;
+
+		public unsafe ServerLog(MT4.ServerLog* record)
+		{
+			m_server_log = record;
+		}
 	}
 }

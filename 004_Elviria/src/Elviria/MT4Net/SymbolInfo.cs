@@ -11,6 +11,11 @@ namespace Elviria.MT4Net
         /// </summary>
         unsafe MT4.SymbolInfo* m_symbol_info;
 
+        public unsafe SymbolInfo(MT4.SymbolInfo* record)
+        {
+            m_symbol_info = record;
+        }
+
         /// <summary>
         /// Each property passes straight through to the native field without a copy or validation.
         /// Values written here are exactly what the native side sees.

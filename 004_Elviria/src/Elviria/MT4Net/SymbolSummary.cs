@@ -10,6 +10,11 @@ namespace Elviria.MT4Net
         /// dereference it, so none may be used after Dispose sets it to null.
         /// </summary>
         MT4.SymbolSummary* m_symbol_summary;
+
+        public unsafe SymbolSummary(MT4.SymbolSummary* record)
+        {
+            m_symbol_summary = record;
+        }
         
         // Number of symbols
         public System.Int32 Count

@@ -11,6 +11,11 @@ namespace Elviria.MT4Net
 		/// offset.
 		/// </summary>
 		private unsafe MT4.TradeRecord* m_trade_record = null;
+
+		public unsafe TradeRecord(MT4.TradeRecord* record)
+		{
+			m_trade_record = record;
+		}
 		public unsafe int Order
 		{
 			get

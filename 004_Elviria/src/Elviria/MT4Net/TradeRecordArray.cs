@@ -16,6 +16,12 @@ namespace Elviria.MT4Net
 		/// the array is freed.
 		/// </summary>
 		private MT4.TradeRecord* m_trade_record_array;
+
+		public unsafe TradeRecordArray(MT4.TradeRecord* array, int size)
+		{
+			m_trade_record_array = array;
+			m_array_size = size;
+		}
 		/// <summary>
 		/// Number of elements behind the pointer. The indexer bounds every access by this count.
 		/// </summary>

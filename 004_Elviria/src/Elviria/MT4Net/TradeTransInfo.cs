@@ -187,5 +187,10 @@ namespace Elviria.MT4Net
 			m_trade_trans_info = (MT4.TradeTransInfo*)0;
 		}
 		MT4.TradeTransInfo *m_trade_trans_info;
+
+		public unsafe TradeTransInfo(MT4.TradeTransInfo* record)
+		{
+			m_trade_trans_info = record;
+		}
 	}
 }

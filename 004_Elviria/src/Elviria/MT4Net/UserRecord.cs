@@ -12,6 +12,11 @@ namespace Elviria.MT4Net
 		/// neighbouring field.
 		/// </summary>
 		private unsafe MT4.UserRecord* m_user_record = null;
+
+		public unsafe UserRecord(MT4.UserRecord* record)
+		{
+			m_user_record = record;
+		}
 		public unsafe int Login
 		{
 			get
