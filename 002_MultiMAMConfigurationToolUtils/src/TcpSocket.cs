@@ -395,7 +395,7 @@ namespace MultiMAMConfigurationTool.Utils
             sb.Append(string.Format(CultureInfo.InvariantCulture, "</{0}><{1}>", Commands.TagResult,
                                     Commands.TagDescription));
             sb.Append("Incorrect Server");
-            sb.Append(string.Format(CultureInfo.InvariantCulture, "</{0}><{1}>", Commands.TagDescription,
+            sb.Append(string.Format(CultureInfo.InvariantCulture, "</{0}></{1}>", Commands.TagDescription,
                                     Commands.TagStart));
 
             Logger.LogInfo("RejectLogonRequest: sb = " + sb);
