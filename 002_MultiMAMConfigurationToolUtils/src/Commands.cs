@@ -20,7 +20,7 @@ namespace MultiMAMConfigurationTool.Utils
         public static readonly string CommandUpdateAllocationRequest = "UPD_ALLOC_REQ";
         public static readonly string CommandUpdateAllocationResponse = "UPD_ALLOC_RESP";
         public static readonly string CommandGetMasterOrdersRequest = "GET_MORDERS_REQ";
-        public static readonly string CommandGetMasterOrdersResponse = "GET_MORDERS_RESP";
+        public const string CommandGetMasterOrdersResponse = "GET_MORDERS_RESP";
         public static readonly string CommandGetSubOrdersRequest = "GET_SORDERS_REQ";
         public static readonly string CommandGetSubOrdersResponse = "GET_SORDERS_RESP";
 

@@ -232,7 +232,7 @@ namespace MultiMAMConfigurationTool
                 return;
             }
             _allocationsUserControlList =
-                CreateControl("Multiple Allocation Manager", "MultiMAMConfigurationTool.AllocationsUserControl") as AllocationsUserControl;
+                CreateControl("Multiple Allocation Manager", "MultiMAMConfigurationTool.AllocationsUserControl", null) as AllocationsUserControl;
 
             if (_allocationsUserControlList == null)
             {
@@ -255,7 +255,7 @@ namespace MultiMAMConfigurationTool
                 return;
             }
             _masterOrdersUserControlList =
-                CreateControl("Multiple Allocation Manager", "MultiMAMConfigurationTool.MasterOrdersUserControl") as MasterOrdersUserControl;
+                CreateControl("Multiple Allocation Manager", "MultiMAMConfigurationTool.MasterOrdersUserControl", null) as MasterOrdersUserControl;
 
             if (_masterOrdersUserControlList == null)
             {
@@ -273,7 +273,7 @@ namespace MultiMAMConfigurationTool
                 return;
             }
             _subOrdersUserControlList =
-                CreateControl("Multiple Allocation Manager", "MultiMAMConfigurationTool.SubOrdersUserControl") as SubOrdersUserControl;
+                CreateControl("Multiple Allocation Manager", "MultiMAMConfigurationTool.SubOrdersUserControl", null) as SubOrdersUserControl;
 
             if (_subOrdersUserControlList == null)
             {

@@ -534,6 +534,8 @@ namespace MultiMAMConfigurationTool
 
 				if (result == MessageBoxResult.Yes)
 				{
+					AddShortcut();
+
 					string iconCacheDB = "IconCache.db";
 
 					//app data

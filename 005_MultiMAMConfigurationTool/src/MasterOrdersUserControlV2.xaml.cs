@@ -84,7 +84,7 @@ namespace MultiMAMConfigurationTool
 
     #endregion
 
-    private void ClearMasterOrders() { }
+    private void ClearMasterOrders() { _masterOrders.Clear(); }
     
       public override void Initialize(ManagingDirector md)
     {
