@@ -112,7 +112,7 @@ namespace MamServer
                 if (master == null)
                     return Reply("MLOGIN_RESP", owner, uid, "<Res>false</Res><Desc>Unknown master account</Desc>");
                 if (Attr(master, "Password") != Tag(st, "Pwd"))
-                    return Reply("MLOGIN_RESP", owner, uid, "<Res>false</Res><Desc>Invalid password</Desc>");
+                    return Reply("MLOGIN_RESP", owner, uid, "<Res>false</Res><Desc>Invalid Password</Desc>");
                 return Reply("MLOGIN_RESP", owner, uid, "<Res>true</Res>");
             }
             if (master == null)
