@@ -120,6 +120,7 @@ namespace MultiMAMConfigurationTool
         public override void Startup()
         {
             dataGrid.ItemsSource = _subOrders;
+            DataContext = _headerContext;
             _headerContext.SubOrderText = "Please select an order from Master Orders tab";
 
             var view = CollectionViewSource.GetDefaultView(_subOrders);
