@@ -164,8 +164,8 @@ namespace MultiMAMConfigurationTool
 
 					// This runs even when the payload is not a SummaryDetails, so the title then
 					// uses whatever login the shared summary already holds. The formatted title
-					// becomes "login - previous title".
-					_mainWindowData.Title = string.Format(CultureInfo.InvariantCulture, "{0} - {1}", _masterSummary.Login, _mainWindowData.Title);
+					// becomes "login - Config Tool (v.version)", the same after every refresh.
+					_mainWindowData.Title = string.Format(CultureInfo.InvariantCulture, "{0} - Config Tool (v.{1})", _masterSummary.Login, _mainWindowData.Version);
 
 					//send rule to AllocationsDataManager
 					GetDataManager().Director.SendMessageToDataManager(string.Format(CultureInfo.InvariantCulture, "{0}.{1}", GetDataManager().Assembly, "AllocationsDataManager"), "UpdateAllocationRule", _masterSummary.AllocationRule);
