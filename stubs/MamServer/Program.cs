@@ -57,10 +57,11 @@ namespace MamServer
                     if (frame.Length == 0)
                         return;
                     string request = frame[0] == 'W' ? frame.ToString(1, frame.Length - 1) : frame.ToString();
+                    XElement st = Parse(request);
                     string reply;
                     lock (s_lock)
-                        reply = Answer(request);
-                    Console.WriteLine("{0} -> {1}", Tag(Parse(request), "Cmd"), reply.Length > 160 ? reply.Substring(0, 160) + "..." : reply);
+                        reply = Answer(st);
+                    Console.WriteLine("{0} -> {1}", Tag(st, "Cmd"), reply.Length > 160 ? reply.Substring(0, 160) + "..." : reply);
                     byte[] bytes = Encoding.ASCII.GetBytes(reply);
                     stream.Write(bytes, 0, bytes.Length);
                 }
@@ -92,9 +93,8 @@ namespace MamServer
             return "<St><Cmd>" + command + "</Cmd><Own>" + owner + "</Own><UID>" + uid + "</UID>" + body + "</St>";
         }
 
-        private static string Answer(string request)
+        private static string Answer(XElement st)
         {
-            XElement st = Parse(request);
             string command = Tag(st, "Cmd"), owner = Tag(st, "Own"), uid = Tag(st, "UID"), login = Tag(st, "MLog");
             XElement master = s_data.Elements("Master").FirstOrDefault(m => Attr(m, "Login") == login);
 
