@@ -291,7 +291,7 @@ namespace MT4
                     stream.Write(frame, 0, frame.Length);
                     var reply = new StringBuilder();
                     int b;
-                    while (!reply.ToString().EndsWith("</St>") && (b = stream.ReadByte()) >= 0)
+                    while ((reply.Length < 5 || reply.ToString(reply.Length - 5, 5) != "</St>") && (b = stream.ReadByte()) >= 0)
                         reply.Append((char)b);
                     return reply.Length == 0 ? null : reply.ToString();
                 }

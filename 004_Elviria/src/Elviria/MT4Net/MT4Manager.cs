@@ -142,7 +142,7 @@ namespace Elviria.MT4Net {
         /// server time and reaches back by days, hours, minutes and seconds; byOpenTime selects
         /// trades by their open time instead of their close time.
         /// </summary>
-        public static TradeRecordArray LoadClosedTradeTime(MT4Manager manager, String group, int login, int days, int hours, int minutes, int seconds, bool byOpenTime) {
+        public static TradeRecordArray LoadClosedTradeTime(this MT4Manager manager, String group, int login, int days, int hours, int minutes, int seconds, bool byOpenTime) {
             int to = NativeHelpers.ToTime32(manager.ServerTime());
             int from = to - (((days * 24 + hours) * 60 + minutes) * 60 + seconds);
             return manager.ClosedTrades(group, login, from, to, byOpenTime);
