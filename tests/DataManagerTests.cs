@@ -10,7 +10,7 @@ namespace MultiMAMConfigurationTool.Tests
 {
     /// <summary>
     /// The data managers as the program creates them, talking to a listener. A reply that reaches
-    /// PostMessageToUI throws here, as WPF cannot load; the tests check what the manager did before.
+    /// PostMessageToUI throws here, as WPF cannot load; the tests check that and what the manager did before.
     /// </summary>
     public class DataManagerTests
     {
@@ -39,7 +39,7 @@ namespace MultiMAMConfigurationTool.Tests
                 var logon = Create<LogonDataManager>(director);
                 var log = TestSupport.CaptureLog();
                 server.Reply = frame => "<St><Cmd>MLOGIN_RESP</Cmd><Own>LogonDataManager</Own><Res>true</Res></St>";
-                Assert.ThrowsAny<Exception>(() => logon.LogonToConnection(server.Address, "1000", "secret"));
+                TestSupport.ReachesPostMessageToUI(() => logon.LogonToConnection(server.Address, "1000", "secret"));
 
                 var frame = server.NextFrame();
                 Assert.StartsWith("W<St><Ver>1</Ver><Cmd>MLOGIN_REQ</Cmd><Own>LogonDataManager</Own><UID>", frame);
@@ -62,6 +62,22 @@ namespace MultiMAMConfigurationTool.Tests
                 logon.LogonToConnection(TestSupport.ClosedAddress(), "1000", "secret");
                 Assert.Contains("ReceiveMessageFromDataManager: message = LogonReject data = <St><Cmd>MLOGIN_RESP</Cmd>"
                     + "<Own>MultiMAMConfigurationTool.LogonDataManager</Own><Res>false</Res><Desc>Incorrect Server</Desc></St>", log.Messages());
+            }
+        }
+
+        [Fact]
+        public void AnEmptyReplyBecomesAFailedLogonForTheLogonManager()
+        {
+            using (var server = new Listener())
+            using (var director = TestSupport.NewDirector())
+            {
+                Create<LogonDataManager>(director);
+                var log = TestSupport.CaptureLog();
+                director.SetAddressAndPort(server.Address);
+                server.Reply = frame => "";
+                TestSupport.ReachesPostMessageToUI(() => director.Send("<St/>"));
+                Assert.Contains("ProcessMessage: data = <St><Cmd>MLOGIN_RESP</Cmd><Own>LogonDataManager</Own><Res>false</Res>"
+                    + "<Desc>A server error occured</Desc></St>", log.Messages());
             }
         }
 
@@ -92,13 +108,13 @@ namespace MultiMAMConfigurationTool.Tests
                 director.MasterLogin = "1000";
 
                 server.Reply = f => Allocations(Tag(f, "UID"), 1, 1, (2001, "100.50", 0), (2002, "1000", 1), (2003, "50", 2));
-                Assert.ThrowsAny<Exception>(() => allocations.GetAllocationDetails());
+                TestSupport.ReachesPostMessageToUI(() => allocations.GetAllocationDetails());
                 Assert.Contains("<Cmd>GET_ALLOC_REQ</Cmd><Own>AllocationsDataManager</Own>", server.NextFrame());
                 Assert.Equal(150.50m, allocations.RetrieveSumOfSubAccounts());
 
                 // The last block of a reply adds to what the earlier blocks brought.
                 server.Reply = f => Allocations(Tag(f, "UID"), 2, 2, (2004, "1,000.00", 0));
-                Assert.ThrowsAny<Exception>(() => allocations.GetAllocationDetails());
+                TestSupport.ReachesPostMessageToUI(() => allocations.GetAllocationDetails());
                 Assert.Equal(1150.50m, allocations.RetrieveSumOfSubAccounts());
 
                 // Blocks numbered 0 and replies without a UID are dropped.
@@ -110,7 +126,7 @@ namespace MultiMAMConfigurationTool.Tests
 
                 // Block 1 starts a new reply.
                 server.Reply = f => Allocations(Tag(f, "UID"), 1, 1, (2005, "7", 0));
-                Assert.ThrowsAny<Exception>(() => allocations.GetAllocationDetails());
+                TestSupport.ReachesPostMessageToUI(() => allocations.GetAllocationDetails());
                 Assert.Equal(7m, allocations.RetrieveSumOfSubAccounts());
 
                 server.Reply = f => "<St/>";
@@ -130,7 +146,7 @@ namespace MultiMAMConfigurationTool.Tests
                 director.SetAddressAndPort(server.Address);
                 director.MasterLogin = "1000";
                 server.Reply = f => Allocations(Tag(f, "UID"), 1, 1, Enumerable.Range(1, 30).Select(i => (3000 + i, "10", 0)).ToArray());
-                Assert.ThrowsAny<Exception>(() => allocations.GetAllocationDetails());
+                TestSupport.ReachesPostMessageToUI(() => allocations.GetAllocationDetails());
                 server.NextFrame();
 
                 allocations.UpdateAllocationDetails();
@@ -170,18 +186,20 @@ namespace MultiMAMConfigurationTool.Tests
                     + "</MOs></St>";
 
                 server.Reply = f => Reply(f, 1, 1, 50001, 50002);
-                Assert.ThrowsAny<Exception>(() => orders.GetMasterOrders());
-                Assert.EndsWith("<Cmd>GET_MORDERS_REQ</Cmd><Own>MasterOrdersDataManager</Own><UID>" + Tag(server.Frames.First(), "UID") + "</UID><MLog>1000</MLog></St>\n", server.NextFrame());
+                TestSupport.ReachesPostMessageToUI(() => orders.GetMasterOrders());
+                var frame = server.NextFrame();
+                Assert.Contains("<Cmd>GET_MORDERS_REQ</Cmd><Own>MasterOrdersDataManager</Own><UID>", frame);
+                Assert.EndsWith("</UID><MLog>1000</MLog></St>\n", frame);
                 var list = TestSupport.Field<List<OrdersData>>(orders, "_list");
                 Assert.Equal(new[] { "50001", "50002" }, list.Select(o => o.Order));
                 Assert.Equal("1000", list[0].Login);
                 Assert.Equal("12.50", list[0].ProfitLoss);
 
                 server.Reply = f => Reply(f, 3, 3, 50003);
-                Assert.ThrowsAny<Exception>(() => orders.GetMasterOrders());
+                TestSupport.ReachesPostMessageToUI(() => orders.GetMasterOrders());
                 Assert.Equal(3, list.Count);
                 server.Reply = f => Reply(f, 1, 1, 50004);
-                Assert.ThrowsAny<Exception>(() => orders.GetMasterOrders());
+                TestSupport.ReachesPostMessageToUI(() => orders.GetMasterOrders());
                 Assert.Equal(new[] { "50004" }, list.Select(o => o.Order));
             }
         }
@@ -202,12 +220,12 @@ namespace MultiMAMConfigurationTool.Tests
                     + "</SOs></St>";
 
                 server.Reply = f => Reply(f, 1, 60001, 60002);
-                Assert.ThrowsAny<Exception>(() => subOrders.SendSuborderRequest(50001));
+                TestSupport.ReachesPostMessageToUI(() => subOrders.SendSuborderRequest(50001));
                 Assert.EndsWith("</UID><MLog>1000</MLog><MO>50001</MO></St>\n", server.NextFrame());
                 server.Reply = f => Reply(f, 1, 60003);
-                Assert.ThrowsAny<Exception>(() => subOrders.SendSuborderRequest(50002));
+                TestSupport.ReachesPostMessageToUI(() => subOrders.SendSuborderRequest(50002));
                 server.Reply = f => Reply(f, 2, 60004);
-                Assert.ThrowsAny<Exception>(() => subOrders.SendSuborderRequest(50002));
+                TestSupport.ReachesPostMessageToUI(() => subOrders.SendSuborderRequest(50002));
 
                 var cache = TestSupport.Field<Dictionary<int, List<OrdersData>>>(subOrders, "_mapOfMasterToSubOrders");
                 Assert.Equal(new[] { "60001", "60002" }, cache[50001].Select(o => o.Order));

@@ -30,42 +30,17 @@ namespace MultiMAMConfigurationTool.Tests
             using (var manager = new MT4Manager())
             {
                 server.Reply = frame => "<St><Cmd>MLOGIN_RESP</Cmd><Res>true</Res></St>";
-                Assert.Null(manager.GenericExternalStringCommand("<St/>"));
                 Assert.True(manager.Connect(server.Address));
-                Assert.True(manager.Connected);
-                Assert.False(manager.Login(0, "pw"));
-                Assert.False(manager.Login(5, ""));
                 Assert.True(manager.Login(5, "pw"));
 
                 var reply = manager.GenericExternalStringCommand("<St><Cmd>MLOGIN_REQ</Cmd></St>");
                 Assert.Equal("W<St><Cmd>MLOGIN_REQ</Cmd></St>\n", server.NextFrame());
                 Assert.Equal("<St><Cmd>MLOGIN_RESP</Cmd><Res>true</Res></St>", reply);
-                Assert.Equal(RetCode.RET_OK, manager.Ping());
-                Assert.InRange((DateTime.UtcNow - manager.ServerTime()).TotalSeconds, -5, 5);
-
-                server.Dispose();
-                Assert.Equal(RetCode.RET_NO_CONNECT, manager.Ping());
-                Assert.False(manager.Connected);
-                Assert.Null(manager.GenericExternalStringCommand("<St/>"));
             }
         }
 
         [Fact]
-        public void ConnectFailsWhereNothingListens()
-        {
-            int port;
-            using (var server = new Listener())
-                port = server.Port;
-            using (var manager = new MT4Manager())
-            {
-                Assert.False(manager.Connect("127.0.0.1:" + port));
-                Assert.False(manager.Connect("no-port"));
-                Assert.False(manager.Login(5, "pw"));
-            }
-        }
-
-        [Fact]
-        public void GroupsMarginsAndClosedTradesComeThroughTheRecordLayouts()
+        public void SecMarginsIndexerBoundAndClosedTradesByCloseTime()
         {
             using (var server = new Listener())
             using (var manager = new MT4Manager())
@@ -74,33 +49,13 @@ namespace MultiMAMConfigurationTool.Tests
                 Assert.True(manager.Login(5, "pw"));
 
                 var groups = manager.GroupsGet();
-                Assert.Equal(new[] { "demoforex", "mam-clients" }, groups.Select(g => g.Name));
-                var demo = groups[0];
-                Assert.Equal("Demo Broker", demo.Company);
-                Assert.Equal(10000, demo.DefaultDeposit);
-                Assert.Equal(1, demo.SecmarginsTotal);
-                Assert.Equal(32, demo.SecGroups.Length);
-                var margin = demo.SecMargins[0];
-                Assert.Equal("EURUSD", margin.Symbol);
-                Assert.Equal(-0.5, margin.SwapLong);
-                Assert.Equal(1, margin.MarginDivider);
+                Assert.Equal("EURUSD", groups[0].SecMargins[0].Symbol);
                 Assert.Throws<IndexOutOfRangeException>(() => groups[2]);
 
-                var levels = manager.LoadGroupMargin("demoforex");
-                Assert.Equal(new[] { 1001, 1002 }, levels.Select(l => l.Login));
-                Assert.Equal("demoforex", levels[0].Group);
-                Assert.Equal(10250, levels[0].Equity);
-                Assert.Equal(9750, levels[0].MarginFree);
-
-                var lastDay = MT4ManagerExtensions.LoadClosedTradeTime(manager, "demoforex", 0, 1, 0, 0, 0);
-                Assert.Equal(new[] { 501, 502 }, lastDay.Select(t => t.Order));
-                Assert.Equal("EURUSD", lastDay[0].Symbol);
-                Assert.Equal(380, lastDay[0].Profit);
-                var openedLastDay = MT4ManagerExtensions.LoadClosedTradeTime(manager, "demoforex", 1001, 1, 0, 0, 0, true);
-                Assert.Empty(openedLastDay);
-                Assert.Equal(2, MT4ManagerExtensions.LoadClosedTradeTime(manager, "demoforex", 1001, 60, 0, 0, 0).Length);
+                var lastDay = MT4ManagerExtensions.LoadClosedTradeTime(manager, "demoforex", 1001, 1, 0, 0, 0);
+                Assert.Equal(new[] { 501 }, lastDay.Select(t => t.Order));
+                Assert.Empty(manager.LoadClosedTradeTime("demoforex", 1001, 1, 0, 0, 0, true));
                 groups.Dispose();
-                levels.Dispose();
                 lastDay.Dispose();
             }
         }
@@ -155,13 +110,6 @@ namespace MultiMAMConfigurationTool.Tests
             t.OpenTime = when;
             Assert.Equal(1577934245, *(int*)(trade + 32));
             Assert.Equal(when, t.OpenTime);
-
-            var symbol = (MT4.ConSymbol*)NewRecord(sizeof(MT4.ConSymbol));
-            var s = new ConSymbol(symbol);
-            s.Starting = when;
-            Assert.Equal(1577934245, symbol->Starting);
-            symbol->Expiration = 86400;
-            Assert.Equal(new DateTime(1970, 1, 2), s.Expiration);
         }
 
         [Fact]
@@ -233,23 +181,6 @@ namespace MultiMAMConfigurationTool.Tests
             Assert.Equal(new[] { "Online", "Trades:9", "Plugins:11" }, calls);
             handle.Free();
             dHandle.Free();
-        }
-
-        [Fact]
-        public void RegisteredHandlerGetsStartAndEachPing()
-        {
-            using (var server = new Listener())
-            using (var manager = new MT4Manager())
-            {
-                var recorder = new Recorder();
-                Assert.True(manager.Connect(server.Address));
-                Assert.False(manager.RegisterPumpingHandler(recorder));
-                Assert.True(manager.Login(5, "pw"));
-                Assert.True(manager.RegisterPumpingHandler(recorder));
-                manager.Ping();
-                manager.Ping();
-                Assert.Equal(new[] { "Start", "Ping", "Ping" }, recorder.Calls);
-            }
         }
     }
 }

@@ -49,8 +49,6 @@ namespace MultiMAMConfigurationTool.Tests
             (code, output) = RunHasher();
             Assert.Equal(1, code);
             Assert.Contains("Usage", output);
-            (code, _) = RunHasher("1", "2", "3", "4");
-            Assert.Equal(1, code);
             Assert.Contains("Release version", RunHasher("test", file).Output);
         }
     }

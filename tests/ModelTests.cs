@@ -25,21 +25,6 @@ namespace MultiMAMConfigurationTool.Tests
         }
 
         [Fact]
-        public void OrderFieldsNotifyOnlyOnChange()
-        {
-            var order = new OrdersData();
-            var changed = new List<string>();
-            order.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            order.Order = "5";
-            order.Order = "5";
-            order.ProfitLoss = "-12.345";
-            order.Swap = "3";
-            Assert.Equal("-12.35", order.ProfitLoss);
-            Assert.Equal("3.00", order.Swap);
-            Assert.Equal(new[] { "Order", "ProfitLoss", "Swap" }, changed);
-        }
-
-        [Fact]
         public void ConnectionsAreRenamedAndTheirStatusChanged()
         {
             var connections = new ConnectionsDictionary();

@@ -55,6 +55,13 @@ namespace MultiMAMConfigurationTool.Tests
 
         public static string[] Messages(this MemoryAppender log) => log.GetEvents().Select(e => e.RenderedMessage).ToArray();
 
+        /// <summary>Runs a call that reaches PostMessageToUI, which fails here only as WPF's assembly cannot load.</summary>
+        public static void ReachesPostMessageToUI(Action call)
+        {
+            var e = Assert.Throws<FileNotFoundException>(call);
+            Assert.StartsWith("PresentationFramework", e.FileName);
+        }
+
         public static T Field<T>(object owner, string name) =>
             (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 

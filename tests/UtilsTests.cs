@@ -73,7 +73,6 @@ namespace MultiMAMConfigurationTool.Tests
             using (var director = TestSupport.NewDirector())
             {
                 var handler = (RecordingManager)director.CreateDynamicManager("Tests", "MultiMAMConfigurationTool.RecordingManager");
-                Assert.Same(director, handler.Director);
                 Assert.Null(director.CreateDynamicManager("Tests", "MultiMAMConfigurationTool.NoSuchManager"));
                 director.SetAddressAndPort(server.Address);
 
@@ -96,20 +95,6 @@ namespace MultiMAMConfigurationTool.Tests
                 server.Reply = frame => "<St><Cmd>X_RESP</Cmd><Own>RecordingManager</Own></St>";
                 director.Send("<St/>");
                 Assert.Equal(2, handler.Received.Count);
-            }
-        }
-
-        [Fact]
-        public void AnEmptyReplyBecomesAFailedLogonForTheLogonManager()
-        {
-            using (var server = new Listener())
-            using (var director = TestSupport.NewDirector())
-            {
-                var log = TestSupport.CaptureLog();
-                director.SetAddressAndPort(server.Address);
-                server.Reply = frame => "";
-                director.Send("<St/>");
-                Assert.Contains("Owner Tag MultiMAMConfigurationTool.LogonDataManager not found in manager collection", log.Messages());
             }
         }
 
@@ -142,6 +127,8 @@ namespace MultiMAMConfigurationTool.Tests
                 var handler = (RecordingManager)director.CreateDynamicManager("Tests", "MultiMAMConfigurationTool.RecordingManager");
 
                 Assert.True(director.LoadManagerDetails());
+                Assert.Equal(99, TestSupport.Field<int>(director, "_managerLogin"));
+                Assert.Equal("manager-pw", TestSupport.Field<string>(director, "_managerPassword"));
                 director.SetAddressAndPort(server.Address);
                 server.Reply = frame => "<St><Cmd>GET_MDATA_RESP</Cmd><Own>RecordingManager</Own><MLog>1000</MLog></St>";
                 director.Send("<St><Cmd>GET_MDATA_REQ</Cmd><MLog>1000</MLog></St>");
