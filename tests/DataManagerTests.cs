@@ -17,6 +17,15 @@ namespace MultiMAMConfigurationTool.Tests
         private static T Create<T>(ManagingDirector director) where T : WpfBaseManager =>
             (T)director.CreateDynamicManager("Multiple Allocation Manager", "MultiMAMConfigurationTool." + typeof(T).Name);
 
+        /// <summary>A data manager as after master 1000 logged on to the listener.</summary>
+        private static T CreateForMaster<T>(ManagingDirector director, Listener server) where T : WpfBaseManager
+        {
+            var manager = Create<T>(director);
+            director.SetAddressAndPort(server.Address);
+            director.MasterLogin = "1000";
+            return manager;
+        }
+
         private static string Tag(string frame, string tag) =>
             frame.Split(new[] { "<" + tag + ">" }, StringSplitOptions.None)[1].Split('<')[0];
 
@@ -87,9 +96,7 @@ namespace MultiMAMConfigurationTool.Tests
             using (var server = new Listener())
             using (var director = TestSupport.NewDirector())
             {
-                var main = Create<MainWindowDataManager>(director);
-                director.SetAddressAndPort(server.Address);
-                director.MasterLogin = "1000";
+                var main = CreateForMaster<MainWindowDataManager>(director, server);
                 main.GetMasterDetails();
                 var frame = server.NextFrame();
                 Assert.Contains("<Cmd>GET_MDATA_REQ</Cmd><Own>MainWindowDataManager</Own>", frame);
@@ -103,9 +110,7 @@ namespace MultiMAMConfigurationTool.Tests
             using (var server = new Listener())
             using (var director = TestSupport.NewDirector())
             {
-                var allocations = Create<AllocationsDataManager>(director);
-                director.SetAddressAndPort(server.Address);
-                director.MasterLogin = "1000";
+                var allocations = CreateForMaster<AllocationsDataManager>(director, server);
 
                 server.Reply = f => Allocations(Tag(f, "UID"), 1, 1, (2001, "100.50", 0), (2002, "1000", 1), (2003, "50", 2));
                 TestSupport.ReachesPostMessageToUI(() => allocations.GetAllocationDetails());
@@ -142,9 +147,7 @@ namespace MultiMAMConfigurationTool.Tests
             using (var server = new Listener())
             using (var director = TestSupport.NewDirector())
             {
-                var allocations = Create<AllocationsDataManager>(director);
-                director.SetAddressAndPort(server.Address);
-                director.MasterLogin = "1000";
+                var allocations = CreateForMaster<AllocationsDataManager>(director, server);
                 server.Reply = f => Allocations(Tag(f, "UID"), 1, 1, Enumerable.Range(1, 30).Select(i => (3000 + i, "10", 0)).ToArray());
                 TestSupport.ReachesPostMessageToUI(() => allocations.GetAllocationDetails());
                 server.NextFrame();
@@ -176,9 +179,7 @@ namespace MultiMAMConfigurationTool.Tests
             using (var server = new Listener())
             using (var director = TestSupport.NewDirector())
             {
-                var orders = Create<MasterOrdersDataManager>(director);
-                director.SetAddressAndPort(server.Address);
-                director.MasterLogin = "1000";
+                var orders = CreateForMaster<MasterOrdersDataManager>(director, server);
                 string Reply(string f, int block, int total, params int[] numbers) =>
                     "<St><Cmd>GET_MORDERS_RESP</Cmd><Own>MasterOrdersDataManager</Own><UID>" + Tag(f, "UID") + "</UID><BLK>" + block + "</BLK><TOTBLK>"
                     + total + "</TOTBLK><MLog>1000</MLog><MOCnt>" + numbers.Length + "</MOCnt><MOs>"
@@ -210,9 +211,7 @@ namespace MultiMAMConfigurationTool.Tests
             using (var server = new Listener())
             using (var director = TestSupport.NewDirector())
             {
-                var subOrders = Create<SubOrdersDataManager>(director);
-                director.SetAddressAndPort(server.Address);
-                director.MasterLogin = "1000";
+                var subOrders = CreateForMaster<SubOrdersDataManager>(director, server);
                 string Reply(string f, int block, params int[] numbers) =>
                     "<St><Cmd>GET_SORDERS_RESP</Cmd><Own>SubOrdersDataManager</Own><UID>" + Tag(f, "UID") + "</UID><BLK>" + block + "</BLK><TOTBLK>"
                     + block + "</TOTBLK><MLog>1000</MLog><MO>" + Tag(f, "MO") + "</MO><SOCnt>" + numbers.Length + "</SOCnt><SOs>"
