@@ -28,12 +28,13 @@ namespace MultiMAMConfigurationTool.Tests
                 Assert.True(director.AddNewSetting(LogonSection, "IP", "127.0.0.1", true));
                 Assert.False(director.AddNewSettingIfNotExist(LogonSection, "IP", "127.0.0.2", true));
                 Assert.True(director.AddNewSettingIfNotExist("GUI", "Theme", "Dark", true));
+                Assert.True(director.WriteSetting("GUI", "Theme", "\"Tom\" & <Jerry>"));
             }
             using (var director = new ManagingDirector())
             {
                 Assert.Equal("1234", director.GetSetting(LogonSection, "DefaultUserName", ""));
                 Assert.Equal("127.0.0.1", director.GetSetting(LogonSection, "IP", ""));
-                Assert.Equal("Dark", director.GetSetting("GUI", "Theme", ""));
+                Assert.Equal("\"Tom\" & <Jerry>", director.GetSetting("GUI", "Theme", ""));
             }
         }
 
@@ -74,6 +75,9 @@ namespace MultiMAMConfigurationTool.Tests
             {
                 var handler = (RecordingManager)director.CreateDynamicManager("Tests", "MultiMAMConfigurationTool.RecordingManager");
                 Assert.Null(director.CreateDynamicManager("Tests", "MultiMAMConfigurationTool.NoSuchManager"));
+                // The program's own assembly holds WPF types that cannot load here; its managers are still found.
+                Assert.Contains(ObjectFactory.GetInheritedImplementationsAndAssemblies(typeof(Manager)),
+                    i => i.ClassName == typeof(LogonDataManager).FullName);
                 director.SetAddressAndPort(server.Address);
 
                 server.Reply = frame => "<St><Cmd>X_RESP</Cmd><Own>RecordingManager</Own></St>";

@@ -356,6 +356,11 @@ namespace MultiMAMConfigurationTool.Utils
 
         public void Dispose()
         {
+            // Close has already shut the socket down and released it.
+            if ( _socket == null )
+            {
+                return;
+            }
             _socket.DataReceived -= SocketDataReceived;
             using ( _socket )
             {
@@ -492,10 +497,10 @@ namespace MultiMAMConfigurationTool.Utils
                 if ( EnsureManagerLogin( _managerLogin, _managerPassword ) )
                 {
                     var response = _manager.GenericExternalStringCommand( message );
-                    if ( response == null )
+                    if ( string.IsNullOrEmpty( response ) )
                     {
                         Logger.LogError(
-                            "MT4ManagerExtensions.GenericExternalStringCommand returned null: This may mean Manager Connection is dropped." );
+                            "MT4ManagerExtensions.GenericExternalStringCommand returned null or empty: This may mean Manager Connection is dropped." );
                         return;
                     }
                     // Called on the sending thread while the caller may still be running. Routing
@@ -645,7 +650,7 @@ namespace MultiMAMConfigurationTool.Utils
                     XPathNavigator xpnNew = xpni.Current;
                     if ( xpnNew != null )
                     {
-                        xpnNew.OuterXml = string.Format( CultureInfo.InvariantCulture, "<{0} Value=\"{1}\"/>", setting, value );
+                        xpnNew.OuterXml = string.Format( CultureInfo.InvariantCulture, "<{0} Value=\"{1}\"/>", setting, SecurityElement.Escape( value ) );
                         xpnRow.ReplaceSelf( xpnNew );
                         _xmlDoc.Save( _strSettingsFileName );
                         return true;

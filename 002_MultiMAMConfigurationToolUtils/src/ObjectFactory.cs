@@ -72,9 +72,18 @@ namespace MultiMAMConfigurationTool.Utils
 			foreach ( Assembly assembly in assemblies )
 			{
 				// GetTypes throws ReflectionTypeLoadException for an assembly that has types which
-				// cannot be loaded, and this aborts the whole scan.
-				list.AddRange( from t in assembly.GetTypes()
-					where t.IsSubclassOf( baseType ) && !t.IsAbstract
+				// cannot be loaded; the types that did load are still scanned.
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch ( ReflectionTypeLoadException e )
+				{
+					types = e.Types;
+				}
+				list.AddRange( from t in types
+					where t != null && t.IsSubclassOf( baseType ) && !t.IsAbstract
 					select new ClassAssemblyInfo( t.FullName, assembly.GetName().Name ) );
 			}
 			return list;
