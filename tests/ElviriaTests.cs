@@ -50,6 +50,8 @@ namespace MultiMAMConfigurationTool.Tests
 
                 var groups = manager.GroupsGet();
                 Assert.Equal("EURUSD", groups[0].SecMargins[0].Symbol);
+                groups[0].SecMargins.Dispose();
+                groups[0].Dispose();
                 Assert.Throws<IndexOutOfRangeException>(() => groups[2]);
 
                 var lastDay = MT4ManagerExtensions.LoadClosedTradeTime(manager, "demoforex", 1001, 1, 0, 0, 0);
@@ -67,7 +69,7 @@ namespace MultiMAMConfigurationTool.Tests
             PutText(user + 108, "Jane Client");
             PutText(user + 556, "vip");
             PutText(user + 508, "jane@example.com");
-            var u = new UserRecord((MT4.UserRecord*)user);
+            var u = new UserRecord((MT4.UserRecord*)user, false);
             u.Login = 42;
             u.Balance = 1234.5;
             Assert.Equal(42, *(int*)user);
@@ -85,7 +87,7 @@ namespace MultiMAMConfigurationTool.Tests
             Assert.Equal("GBPUSD", t.Symbol);
             Assert.Equal("hedge", t.Comment);
 
-            var trades = NewRecord(204 * 2);
+            var trades = (byte*)MT4.NativeHeap.Alloc(204 * 2, true);
             *(int*)(trades + 204) = 77;
             PutText(trades + 204 + 148, "second");
             var array = new TradeRecordArray((MT4.TradeRecord*)trades, 2);
@@ -94,11 +96,11 @@ namespace MultiMAMConfigurationTool.Tests
             Assert.Throws<IndexOutOfRangeException>(() => array[-1]);
             Assert.Throws<IndexOutOfRangeException>(() => array[2]);
 
-            // Wrappers over memory they do not own free nothing.
+            // Wrappers over memory they do not own free nothing; the array frees its block.
             u.Dispose();
             array[1].Dispose();
+            Assert.Equal(77, array[1].Order);
             array.Dispose();
-            Assert.Equal(77, *(int*)(trades + 204));
         }
 
         [Fact]
@@ -106,7 +108,7 @@ namespace MultiMAMConfigurationTool.Tests
         {
             var when = new DateTime(2020, 1, 2, 3, 4, 5);
             var trade = NewRecord(204);
-            var t = new TradeRecord((MT4.TradeRecord*)trade);
+            var t = new TradeRecord((MT4.TradeRecord*)trade, false);
             t.OpenTime = when;
             Assert.Equal(1577934245, *(int*)(trade + 32));
             Assert.Equal(when, t.OpenTime);
@@ -131,7 +133,7 @@ namespace MultiMAMConfigurationTool.Tests
         {
             Assert.Equal("4.3.2.1", MT4Util.MT4IPToUrlStandard(0x04030201));
             Assert.Equal("1.2.3.4", MT4Util.MT4IPToUrlNonStandard(0x04030201));
-            Assert.Equal("7", MT4Util.MT4IPToUrlStandard(7));
+            Assert.Equal("0.0.0.7", MT4Util.MT4IPToUrlStandard(7));
         }
 
         private sealed class Recorder : IPumpingHandler
@@ -166,7 +168,7 @@ namespace MultiMAMConfigurationTool.Tests
             for (int code = 0; code <= 17; code++)
                 WrapperGlobals.PumpingCallback(code, 1, code == 9 ? trade : null, &param);
             WrapperGlobals.PumpingCallback(0, 0, null, null);
-            Assert.Equal(new[] { "Start", "Symbols", "Groups", "Users:null", "Groups", "Bidask", "News", "NewsBody", "Mail",
+            Assert.Equal(new[] { "Start", "Symbols", "Groups", "Users:null", "Online", "Bidask", "News", "NewsBody", "Mail",
                 "Trades:9:1", "Requests", "Plugins", "Activation", "Margincall", "Stop", "Ping", "News" }, recorder.Calls);
 
             var delegates = new PumpingDelegates();

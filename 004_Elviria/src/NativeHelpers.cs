@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 /// Frees and time conversions for the native records. Memory comes from the manager API's heap,
 /// which frees a block only through the form it was allocated with: a single record through
 /// Delete, an array through DeleteArray. A pointer into another record or array is not a block of
-/// its own, so wrappers over such memory free nothing.
+/// its own, so wrappers over such memory must not free it.
 /// </summary>
 internal static class NativeHelpers
 {

@@ -107,8 +107,6 @@ internal class WrapperGlobals
                     GetPumpingHandler(param).OnPumpingUpdateSymbols();
                 break;
                 case 2:
-                    // Code 2 and code 4 both go to OnPumpingUpdateGroups, so a handler cannot tell
-                    // the two notifications apart.
                     GetPumpingHandler(param).OnPumpingUpdateGroups();
                 break;
                 case 3: {
@@ -116,12 +114,12 @@ internal class WrapperGlobals
                     // A null data pointer is passed to the handler as a null record rather than
                     // skipped.
                     if (data != null)
-                        userRecord = new Elviria.MT4Net.UserRecord((MT4.UserRecord*)data);
+                        userRecord = new Elviria.MT4Net.UserRecord((MT4.UserRecord*)data, false);
                     GetPumpingHandler(param).OnPumpingUpdateUsers(userRecord);
                     break;
                 }
                 case 4:
-                    GetPumpingHandler(param).OnPumpingUpdateGroups();
+                    GetPumpingHandler(param).OnPumpingUpdateOnline();
                 break;
                 case 5:
                     GetPumpingHandler(param).OnPumpingUpdateBidask();
@@ -138,7 +136,7 @@ internal class WrapperGlobals
                 case 9: {
                     Elviria.MT4Net.TradeRecord tradeRecord = null;
                     if (data != null)
-                        tradeRecord = new Elviria.MT4Net.TradeRecord((MT4.TradeRecord*)data);
+                        tradeRecord = new Elviria.MT4Net.TradeRecord((MT4.TradeRecord*)data, false);
                     // The native type argument is cast straight to TransactionType, so its values
                     // must match the enum one to one.
                     GetPumpingHandler(param).OnPumpingUpdateTrades(tradeRecord, (TransactionType)type);
@@ -195,7 +193,7 @@ internal class WrapperGlobals
                         break;
                     Elviria.MT4Net.UserRecord userRecord = null;
                     if (data != null)
-                        userRecord = new Elviria.MT4Net.UserRecord((MT4.UserRecord*)data);
+                        userRecord = new Elviria.MT4Net.UserRecord((MT4.UserRecord*)data, false);
                     GetPumpingDelegates(param).UsersHandler(userRecord);
                     break;
                 }
@@ -224,7 +222,7 @@ internal class WrapperGlobals
                         break;
                     Elviria.MT4Net.TradeRecord tradeRecord = null;
                     if (data != null)
-                        tradeRecord = new Elviria.MT4Net.TradeRecord((MT4.TradeRecord*)data);
+                        tradeRecord = new Elviria.MT4Net.TradeRecord((MT4.TradeRecord*)data, false);
                     GetPumpingDelegates(param).TradesHandler(tradeRecord, (TransactionType)type);
                     break;
                 }

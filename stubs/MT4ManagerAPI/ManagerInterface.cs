@@ -15,8 +15,8 @@ namespace MT4
     public unsafe delegate void PumpFuncEx(int code, int type, void* data, void* param);
 
     /// <summary>
-    /// Native heap. A block is freed only in the form it was allocated in (single record or array),
-    /// so a pointer into a block, or a block freed in the other form, is left alone.
+    /// Native heap. A block is freed only in the form it was allocated in (single record or array);
+    /// freeing a pointer into a block, or a block in the other form, fails as it would corrupt a real heap.
     /// </summary>
     public static unsafe class NativeHeap
     {
@@ -32,16 +32,17 @@ namespace MT4
             return (void*)block;
         }
 
-        public static bool Free(void* ptr, bool array)
+        public static void Free(void* ptr, bool array)
         {
+            if (ptr == null)
+                return;
             lock (s_blocks)
             {
                 if (!s_blocks.TryGetValue((IntPtr)ptr, out bool isArray) || isArray != array)
-                    return false;
+                    throw new InvalidOperationException("Invalid free: not a block of the native heap in that form");
                 s_blocks.Remove((IntPtr)ptr);
             }
             Marshal.FreeHGlobal((IntPtr)ptr);
-            return true;
         }
     }
 

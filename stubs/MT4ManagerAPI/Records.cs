@@ -13,7 +13,7 @@ namespace MT4
     [StructLayout(LayoutKind.Sequential, Size = 636)] public struct NewsTopic { public uint key; }
     [StructLayout(LayoutKind.Sequential, Size = 1180)] public struct NewsTopicNew { public uint key; }
     [StructLayout(LayoutKind.Sequential, Size = 12)] public struct BalanceDiff { public int login; }
-    [StructLayout(LayoutKind.Sequential, Size = 1524)] public struct ConCommon { public int reserved; }
+    [StructLayout(LayoutKind.Sequential, Size = 1536)] public struct ConCommon { public int reserved; }
     [StructLayout(LayoutKind.Sequential, Size = 25)] public struct GroupCommandInfo { public int len; }
     [StructLayout(LayoutKind.Sequential, Size = 656)] public struct ConPlugin { public int reserved; }
     [StructLayout(LayoutKind.Sequential, Size = 132)] public struct PluginInfo { public int reserved; }

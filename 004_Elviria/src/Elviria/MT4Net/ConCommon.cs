@@ -436,11 +436,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return (MonthlyStatementModeType) (*((int*)m_con_common + 380));
+				return (MonthlyStatementModeType) (*((int*)m_con_common + 381));
 			}
 			set
 			{
-				*((int*)m_con_common + 380) = (int) value;
+				*((int*)m_con_common + 381) = (int) value;
 			}
 		}
 
@@ -448,11 +448,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return *((int*)m_con_common + 41);
+				return *((int*)m_con_common + 382);
 			}
 			set
 			{
-				*((int*)m_con_common + 41) = value;
+				*((int*)m_con_common + 382) = value;
 			}
 		}
 
@@ -460,11 +460,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return *((int*)m_con_common + 41);
+				return *((int*)m_con_common + 383);
 			}
 			set
 			{
-				*((int*)m_con_common + 41) = value;
+				*((int*)m_con_common + 383) = value;
 			}
 		}
 

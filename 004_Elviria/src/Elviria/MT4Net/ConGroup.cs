@@ -15,9 +15,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private MT4.ConGroup* m_con_group;
 
-		public unsafe ConGroup(MT4.ConGroup* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe ConGroup(MT4.ConGroup* record, bool owner = true)
 		{
 			m_con_group = record;
+			m_owner = owner;
 		}
 
 		public bool Enable
@@ -91,14 +95,14 @@ namespace Elviria.MT4Net
 		{
 			// Views 32 entries at a fixed byte offset of 664 from the start of the structure. The
 			// offset must match the native layout, or reads land in the wrong fields.
-			get { return new GroupSecurityArray((MT4.ConGroupSec*)((byte*)m_con_group + 664), 32); }
+			get { return new GroupSecurityArray((MT4.ConGroupSec*)((byte*)m_con_group + 664), 32, false); }
 		}
 
 		public GroupMarginArray SecMargins
 		{
 			// Always exposes 128 entries starting at byte offset 4248, whatever SecmarginsTotal
 			// says. Entries beyond that total are included too.
-			get { return new GroupMarginArray((MT4.ConGroupMargin*)((byte*)m_con_group + 4248), 128); }
+			get { return new GroupMarginArray((MT4.ConGroupMargin*)((byte*)m_con_group + 4248), 128, false); }
 		}
 
 		public int SecmarginsTotal
@@ -239,7 +243,8 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Release()
 		{
-			API.WrapperDelete(m_con_group);
+			if (m_owner)
+				API.WrapperDelete(m_con_group);
 			// Cleared so the freed address is not kept.
 			m_con_group = null;
 		}
@@ -255,7 +260,8 @@ namespace Elviria.MT4Net
 
 		private void Destroy()
 		{
-			API.WrapperDelete(m_con_group);
+			if (m_owner)
+				API.WrapperDelete(m_con_group);
 			m_con_group = null;
 		}
 

@@ -149,7 +149,7 @@ namespace Elviria.MT4Net
 				if (i < m_array_size && i >= 0)
 				{
 					// Advances by whole group structures. Index 1 is the second group.
-					return new ConGroup(m_con_group_array + i);
+					return new ConGroup(m_con_group_array + i, false);
 				}
 				else
 				{

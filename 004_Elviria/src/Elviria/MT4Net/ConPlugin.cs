@@ -8,9 +8,13 @@ namespace Elviria.MT4Net
 	{
 		private unsafe MT4.ConPlugin* m_con_plugin = null;
 
-		public unsafe ConPlugin(MT4.ConPlugin* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe ConPlugin(MT4.ConPlugin* record, bool owner = true)
 		{
 			m_con_plugin = record;
+			m_owner = owner;
 		}
 		public unsafe PluginInfo Info
 		{
@@ -18,7 +22,7 @@ namespace Elviria.MT4Net
 			{
 				// Points 256 bytes into this plugin's own memory, so the result lives only as long
 				// as this ConPlugin is alive.
-				return new PluginInfo((MT4.PluginInfo*)((IntPtr)m_con_plugin + 256));
+				return new PluginInfo((MT4.PluginInfo*)((IntPtr)m_con_plugin + 256), false);
 			}
 		}
 
@@ -63,11 +67,13 @@ namespace Elviria.MT4Net
 		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing) {
-				delete((void*)m_con_plugin);
+				if (m_owner)
+					delete((void*)m_con_plugin);
 				m_con_plugin = null;
 			}
 			else {
-				delete((void*)m_con_plugin);
+				if (m_owner)
+					delete((void*)m_con_plugin);
 				m_con_plugin = null;
 			}
 		}

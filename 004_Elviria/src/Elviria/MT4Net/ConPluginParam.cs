@@ -11,16 +11,20 @@ namespace Elviria.MT4Net
 	{
 		private MT4.ConPluginParam* m_con_plugin_param;
 
-		public unsafe ConPluginParam(MT4.ConPluginParam* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe ConPluginParam(MT4.ConPluginParam* record, bool owner = true)
 		{
 			m_con_plugin_param = record;
+			m_owner = owner;
 		}
 
 		public ConPlugin Plugin
 		{
 			// The plugin field is embedded in this structure, so the returned wrapper addresses
 			// memory inside it and depends on it staying allocated.
-			get { return new ConPlugin(&m_con_plugin_param->plugin); }
+			get { return new ConPlugin(&m_con_plugin_param->plugin, false); }
 		}
 
 
@@ -58,7 +62,8 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Release()
 		{
-			API.WrapperDelete(m_con_plugin_param);
+			if (m_owner)
+				API.WrapperDelete(m_con_plugin_param);
 			// Cleared so the freed address is not kept in the object.
 			m_con_plugin_param = null;
 		}
@@ -68,7 +73,8 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Destroy()
 		{
-			API.WrapperDelete(m_con_plugin_param);
+			if (m_owner)
+				API.WrapperDelete(m_con_plugin_param);
 			m_con_plugin_param = null;
 		}
 

@@ -147,7 +147,7 @@ namespace Elviria.MT4Net
 				{
 					// The offset is counted in whole structures. Index 1 addresses the second
 					// entry.
-					return new ConPluginParam(m_con_plugin_params + i);
+					return new ConPluginParam(m_con_plugin_params + i, false);
 				}
 				else
 				{

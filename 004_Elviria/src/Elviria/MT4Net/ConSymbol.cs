@@ -10,9 +10,13 @@ namespace Elviria.MT4Net
         /// </summary>
         unsafe MT4.ConSymbol* m_con_symbol;
 
-        public unsafe ConSymbol(MT4.ConSymbol* record)
+        /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+        private bool m_owner;
+
+        public unsafe ConSymbol(MT4.ConSymbol* record, bool owner = true)
         {
             m_con_symbol = record;
+            m_owner = owner;
         }
 
         /// <summary>
@@ -349,12 +353,13 @@ namespace Elviria.MT4Net
         private unsafe void DisposeUnmanagedResources()
         {
             MT4.ConSymbol* pointer = m_con_symbol;
-            Common.delete(pointer);
+            if (m_owner)
+                Common.delete(pointer);
             m_con_symbol = default(MT4.ConSymbol*);
         }
 
         /// <summary>
-        /// Exposes the owned pointer itself. Ownership stays with this wrapper, and the pointer
+        /// Exposes the pointer itself. Ownership does not pass to the caller, and the pointer
         /// becomes invalid once it is disposed.
         /// </summary>
         public unsafe MT4.ConSymbol* ToAPI()
@@ -368,7 +373,8 @@ namespace Elviria.MT4Net
         private unsafe void Dispose_finally(bool disposing)
         {
             MT4.ConSymbol* pointer = m_con_symbol;
-            Common.delete(pointer);
+            if (m_owner)
+                Common.delete(pointer);
             m_con_symbol = default(MT4.ConSymbol*);
         }
 

@@ -94,7 +94,7 @@ namespace Elviria.MT4Net
                 // pointer math.
                 if (i < m_array_size && i >= 0)
                 {
-                    return new ConSymbol((MT4.ConSymbol*)((byte*)m_con_symbol_array + i * 1936));
+                    return new ConSymbol((MT4.ConSymbol*)((byte*)m_con_symbol_array + i * 1936), false);
                 }
                 throw new IndexOutOfRangeException();
             }

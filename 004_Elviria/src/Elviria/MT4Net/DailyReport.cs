@@ -15,9 +15,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private MT4.DailyReport* m_daily_report;
 
-		public unsafe DailyReport(MT4.DailyReport* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe DailyReport(MT4.DailyReport* record, bool owner = true)
 		{
 			m_daily_report = record;
+			m_owner = owner;
 		}
 
 		public int Login
@@ -105,7 +109,8 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Release()
 		{
-			API.WrapperDelete(m_daily_report);
+			if (m_owner)
+				API.WrapperDelete(m_daily_report);
 			// Cleared so the object does not keep the freed address.
 			m_daily_report = null;
 		}
@@ -122,7 +127,8 @@ namespace Elviria.MT4Net
 
 		private void Destroy()
 		{
-			API.WrapperDelete(m_daily_report);
+			if (m_owner)
+				API.WrapperDelete(m_daily_report);
 			m_daily_report = null;
 		}
 

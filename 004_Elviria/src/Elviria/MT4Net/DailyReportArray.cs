@@ -143,7 +143,7 @@ namespace Elviria.MT4Net
 				if (i < m_array_size && i >= 0)
 				{
 					// Steps in whole structures. Index 0 is the first report.
-					return new DailyReport(m_daily_report_array + i);
+					return new DailyReport(m_daily_report_array + i, false);
 				}
 				else
 				{

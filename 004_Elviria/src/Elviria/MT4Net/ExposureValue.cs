@@ -37,7 +37,8 @@ namespace Elviria.MT4Net
 
 		unsafe private void Destruct()
 		{
-			m_exposure_value->Dispose();
+			if (m_exposure_value != null)
+				m_exposure_value->Dispose();
 			m_exposure_value = null;
 		}
 		/// <summary>
@@ -49,7 +50,8 @@ namespace Elviria.MT4Net
 		}
 		unsafe private void Release()
 		{
-			m_exposure_value->Dispose();
+			if (m_exposure_value != null)
+				m_exposure_value->Dispose();
 			m_exposure_value = null;
 		}
 

@@ -95,13 +95,15 @@ namespace Elviria.MT4Net
 
 		unsafe private void destruct()
 		{
-			unsafe { m_exposure_value_array->Dispose(); }
+			if (m_exposure_value_array != null)
+				m_exposure_value_array->Dispose();
 			m_exposure_value_array = null;
 		}
 
 		unsafe private void release()
 		{
-			unsafe { m_exposure_value_array->Dispose(); }
+			if (m_exposure_value_array != null)
+				m_exposure_value_array->Dispose();
 			m_exposure_value_array = null;
 		}
 

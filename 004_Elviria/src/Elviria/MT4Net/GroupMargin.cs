@@ -15,9 +15,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private MT4.ConGroupMargin* m_group_margin;
 
-		public unsafe GroupMargin(MT4.ConGroupMargin* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe GroupMargin(MT4.ConGroupMargin* record, bool owner = true)
 		{
 			m_group_margin = record;
+			m_owner = owner;
 		}
 
 		public double SwapLong
@@ -53,14 +57,16 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Release()
 		{
-			API.WrapperDelete(m_group_margin);
+			if (m_owner)
+				API.WrapperDelete(m_group_margin);
 			// Cleared after freeing so the object does not keep a dangling address.
 			m_group_margin = null;
 		}
 
 		private void Destroy()
 		{
-			API.WrapperDelete(m_group_margin);
+			if (m_owner)
+				API.WrapperDelete(m_group_margin);
 			m_group_margin = null;
 		}
 

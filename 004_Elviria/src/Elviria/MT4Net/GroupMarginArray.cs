@@ -16,9 +16,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private MT4.ConGroupMargin* m_group_margin_array;
 
-		public unsafe GroupMarginArray(MT4.ConGroupMargin* array, int size)
+		/// <summary>False for a wrapper over memory that the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe GroupMarginArray(MT4.ConGroupMargin* array, int size, bool owner = true)
 		{
 			m_group_margin_array = array;
+			m_owner = owner;
 			m_array_size = size;
 		}
 		/// <summary>
@@ -150,7 +154,7 @@ namespace Elviria.MT4Net
 				{
 					// The offset is in whole structures, so i = 3 addresses the fourth margin
 					// entry.
-					return new GroupMargin(m_group_margin_array + i);
+					return new GroupMargin(m_group_margin_array + i, false);
 				}
 				else
 				{
@@ -186,7 +190,8 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Release()
 		{
-			API.WrapperDeleteArray(m_group_margin_array);
+			if (m_owner)
+				API.WrapperDeleteArray(m_group_margin_array);
 			// Cleared after the free so the stale address is not retained.
 			m_group_margin_array = null;
 		}
@@ -196,7 +201,8 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Destroy()
 		{
-			API.WrapperDeleteArray(m_group_margin_array);
+			if (m_owner)
+				API.WrapperDeleteArray(m_group_margin_array);
 			m_group_margin_array = null;
 		}
 

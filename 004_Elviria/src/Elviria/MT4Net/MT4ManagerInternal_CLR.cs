@@ -6,16 +6,20 @@ using System.Runtime.ExceptionServices;
 namespace Elviria.MT4Net
 {
    /// <summary>
-   /// Wraps one native symbol group record and deletes it on dispose or finalization, so the
-   /// wrapper owns the pointer it was built from.
+   /// Wraps one native symbol group record and deletes it on dispose or finalization when the
+   /// wrapper owns the pointer it was built from; an array's element does not.
    /// </summary>
    public unsafe class ConSymbolGroup : IDisposable
    {
       private MT4.ConSymbolGroup* m_con_symbol_group;
 
-      public unsafe ConSymbolGroup(MT4.ConSymbolGroup* record)
+      /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+      private bool m_owner;
+
+      public unsafe ConSymbolGroup(MT4.ConSymbolGroup* record, bool owner = true)
       {
          m_con_symbol_group = record;
+         m_owner = owner;
       }
 
       public string Name
@@ -54,7 +58,8 @@ namespace Elviria.MT4Net
       /// </summary>
       private void Release()
       {
-         NativeHelpers.Delete(m_con_symbol_group);
+         if (m_owner)
+             NativeHelpers.Delete(m_con_symbol_group);
          m_con_symbol_group = null;
       }
 
@@ -158,11 +163,10 @@ namespace Elviria.MT4Net
       {
          get
          {
-            // The returned element wraps a pointer into this array's storage, and disposing that
-            // element deletes that single slot, which is memory the array still owns and frees
-            // again as a whole.
+            // The returned element wraps a pointer into this array's storage, which the array
+            // still owns and frees as a whole, so disposing the element frees nothing.
             if (i < m_array_size && i >= 0)
-               return new ConSymbolGroup(m_con_symbol_group_array + i);
+               return new ConSymbolGroup(m_con_symbol_group_array + i, false);
             else
                throw new IndexOutOfRangeException();
          }
@@ -218,9 +222,13 @@ namespace Elviria.MT4Net
    {
       private MT4.ConGroupSec* m_group_security;
 
-      public unsafe GroupSecurity(MT4.ConGroupSec* record)
+      /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+      private bool m_owner;
+
+      public unsafe GroupSecurity(MT4.ConGroupSec* record, bool owner = true)
       {
          m_group_security = record;
+         m_owner = owner;
       }
 
       public bool Show
@@ -384,7 +392,8 @@ namespace Elviria.MT4Net
 
       private void Release()
       {
-         NativeHelpers.Delete(m_group_security);
+         if (m_owner)
+             NativeHelpers.Delete(m_group_security);
          m_group_security = null;
       }
 
@@ -408,9 +417,13 @@ namespace Elviria.MT4Net
    {
       private MT4.ConGroupSec* m_group_security_array;
 
-      public unsafe GroupSecurityArray(MT4.ConGroupSec* array, int size)
+      /// <summary>False for a wrapper over memory that the record that holds it owns; it frees nothing.</summary>
+      private bool m_owner;
+
+      public unsafe GroupSecurityArray(MT4.ConGroupSec* array, int size, bool owner = true)
       {
          m_group_security_array = array;
+         m_owner = owner;
          m_array_size = size;
       }
       private int m_array_size;
@@ -486,7 +499,7 @@ namespace Elviria.MT4Net
             // The bounds check rejects negative and too-large indices before any pointer
             // arithmetic is done.
             if (i < m_array_size && i >= 0)
-               return new GroupSecurity(m_group_security_array + i);
+               return new GroupSecurity(m_group_security_array + i, false);
             else
                throw new IndexOutOfRangeException();
          }
@@ -513,7 +526,8 @@ namespace Elviria.MT4Net
 
       private void Release()
       {
-         NativeHelpers.DeleteArray(m_group_security_array);
+         if (m_owner)
+             NativeHelpers.DeleteArray(m_group_security_array);
          m_group_security_array = null;
       }
 
@@ -537,9 +551,13 @@ namespace Elviria.MT4Net
    {
       private MT4.TickInfo* m_tick_info;
 
-      public unsafe TickInfo(MT4.TickInfo* record)
+      /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+      private bool m_owner;
+
+      public unsafe TickInfo(MT4.TickInfo* record, bool owner = true)
       {
          m_tick_info = record;
+         m_owner = owner;
       }
 
       public DateTime TickTime
@@ -587,7 +605,8 @@ namespace Elviria.MT4Net
 
       private void Release()
       {
-         NativeHelpers.Delete(m_tick_info);
+         if (m_owner)
+             NativeHelpers.Delete(m_tick_info);
          m_tick_info = null;
       }
 
@@ -683,7 +702,7 @@ namespace Elviria.MT4Net
             // For example, index 5 addresses the sixth TickInfo, since pointer arithmetic steps by
             // the size of the struct.
             if (i < m_array_size && i >= 0)
-               return new TickInfo(m_tick_info_array + i);
+               return new TickInfo(m_tick_info_array + i, false);
             else
                throw new IndexOutOfRangeException();
          }

@@ -10,9 +10,13 @@ namespace Elviria.MT4Net
         /// </summary>
         unsafe MT4.MarginLevel* m_margin_level;
 
-        public unsafe MarginLevel(MT4.MarginLevel* record)
+        /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+        private bool m_owner;
+
+        public unsafe MarginLevel(MT4.MarginLevel* record, bool owner = true)
         {
             m_margin_level = record;
+            m_owner = owner;
         }
 
         /// <summary>
@@ -114,7 +118,8 @@ namespace Elviria.MT4Net
         private unsafe void DisposeUnmanagedResources()
         {
             MT4.MarginLevel* pointer = m_margin_level;
-            Common.delete(pointer);
+            if (m_owner)
+                Common.delete(pointer);
             m_margin_level = default(MT4.MarginLevel*);
         }
 
@@ -132,7 +137,8 @@ namespace Elviria.MT4Net
         private unsafe void Dispose_finally(bool disposing)
         {
             MT4.MarginLevel* pointer = m_margin_level;
-            Common.delete(pointer);
+            if (m_owner)
+                Common.delete(pointer);
             m_margin_level = default(MT4.MarginLevel*);
         }
 

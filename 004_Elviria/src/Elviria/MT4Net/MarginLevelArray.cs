@@ -98,7 +98,7 @@ namespace Elviria.MT4Net
                 // is computed.
                 if (i < m_array_size && i >= 0)
                 {
-                    return new MarginLevel((MT4.MarginLevel*)((byte*)m_margin_level_array + i * 88));
+                    return new MarginLevel((MT4.MarginLevel*)((byte*)m_margin_level_array + i * 88), false);
                 }
                 throw new IndexOutOfRangeException();
             }

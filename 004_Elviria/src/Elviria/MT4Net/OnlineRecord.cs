@@ -10,9 +10,13 @@ namespace Elviria.MT4Net
         /// </summary>
         MT4.OnlineRecord* m_online_record;
 
-        public unsafe OnlineRecord(MT4.OnlineRecord* record)
+        /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+        private bool m_owner;
+
+        public unsafe OnlineRecord(MT4.OnlineRecord* record, bool owner = true)
         {
             m_online_record = record;
+            m_owner = owner;
         }
         
         // ordinal position of user in list (from 0)
@@ -51,7 +55,8 @@ namespace Elviria.MT4Net
         /// </summary>
         void Delete()
         {
-            Elviria.MT4Net.Module1.delete(m_online_record);
+            if (m_owner)
+                Elviria.MT4Net.Module1.delete(m_online_record);
             m_online_record = null;
         }
         /// <summary>
@@ -63,7 +68,8 @@ namespace Elviria.MT4Net
         }
         private void InternalDelete()
         {
-            Elviria.MT4Net.Module1.delete(m_online_record);
+            if (m_owner)
+                Elviria.MT4Net.Module1.delete(m_online_record);
             m_online_record = null;
         
         }

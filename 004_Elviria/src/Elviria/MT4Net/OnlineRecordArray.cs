@@ -37,7 +37,7 @@ namespace Elviria.MT4Net
 				{
 					// Element address is block start plus i times the record size; the wrapper
 					// borrows memory owned by this array.
-					return new OnlineRecord((MT4.OnlineRecord*) (((System.Int64)m_symbol_info_array) + i * sizeof(MT4.OnlineRecord)));
+					return new OnlineRecord((MT4.OnlineRecord*) (((System.Int64)m_symbol_info_array) + i * sizeof(MT4.OnlineRecord)), false);
 				}
 				throw new IndexOutOfRangeException();
 			}

@@ -96,7 +96,7 @@ namespace Elviria.MT4Net
 				}
 				// The element points into this array's own block and is valid only until the array
 				// is disposed.
-				return new PluginCfg(m_config_array + i);
+				return new PluginCfg(m_config_array + i, false);
 			}
 		}
 

@@ -8,9 +8,13 @@ namespace Elviria.MT4Net
 	{
 		private unsafe MT4.PluginInfo* m_plugin_info = null;
 
-		public unsafe PluginInfo(MT4.PluginInfo* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe PluginInfo(MT4.PluginInfo* record, bool owner = true)
 		{
 			m_plugin_info = record;
+			m_owner = owner;
 		}
 		public unsafe uint Version
 		{
@@ -30,13 +34,14 @@ namespace Elviria.MT4Net
 		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing) {
-				// Disposal frees this pointer even when it came from ConPlugin.Info and points
-				// inside a larger block.
-				delete((void*)m_plugin_info);
+				// A wrapper from ConPlugin.Info points inside a larger block and frees nothing.
+				if (m_owner)
+					delete((void*)m_plugin_info);
 				m_plugin_info = null;
 			}
 			else {
-				delete((void*)m_plugin_info);
+				if (m_owner)
+					delete((void*)m_plugin_info);
 				m_plugin_info = null;
 			}
 		}

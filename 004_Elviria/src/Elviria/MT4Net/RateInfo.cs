@@ -9,9 +9,13 @@ namespace Elviria.MT4Net
         /// </summary>
         MT4.RateInfo* m_rate_info;
 
-        public unsafe RateInfo(MT4.RateInfo* record)
+        /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+        private bool m_owner;
+
+        public unsafe RateInfo(MT4.RateInfo* record, bool owner = true)
         {
             m_rate_info = record;
+            m_owner = owner;
         }
         
         // Time
@@ -64,7 +68,8 @@ namespace Elviria.MT4Net
         /// </summary>
         void Delete()
         {
-            Elviria.MT4Net.Module1.delete(m_rate_info);
+            if (m_owner)
+                Elviria.MT4Net.Module1.delete(m_rate_info);
             m_rate_info = null;
         }
         /// <summary>
@@ -76,7 +81,8 @@ namespace Elviria.MT4Net
         }
         private void InternalDelete()
         {
-            Elviria.MT4Net.Module1.delete(m_rate_info);
+            if (m_owner)
+                Elviria.MT4Net.Module1.delete(m_rate_info);
             m_rate_info = null;
         
         }

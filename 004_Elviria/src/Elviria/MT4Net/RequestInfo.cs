@@ -121,20 +121,26 @@ namespace Elviria.MT4Net
 
 		private void  ReleaseNative()
 		{
-			Module1.delete(m_request_info);
+			if (m_owner)
+				Module1.delete(m_request_info);
 			m_request_info = (MT4.RequestInfo*)0;
 		}
 
 		private void  ReleaseNativeFinal()
 		{
-			Module1.delete(m_request_info);
+			if (m_owner)
+				Module1.delete(m_request_info);
 			m_request_info = (MT4.RequestInfo*)0;
 		}
 		MT4.RequestInfo *m_request_info;
 
-		public unsafe RequestInfo(MT4.RequestInfo* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe RequestInfo(MT4.RequestInfo* record, bool owner = true)
 		{
 			m_request_info = record;
+			m_owner = owner;
 		}
 	}
 }

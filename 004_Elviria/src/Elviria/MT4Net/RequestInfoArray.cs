@@ -76,7 +76,7 @@ namespace Elviria.MT4Net
 				// Pointer arithmetic steps by the native record size, so element i starts i
 				// records past the block start.
 				if (i < m_array_size && i >= 0)
-					return new RequestInfo(m_request_info_array+i);
+					return new RequestInfo(m_request_info_array+i, false);
 				throw new IndexOutOfRangeException();
 			}
 		}

@@ -27,7 +27,8 @@ namespace Elviria.MT4Net
 
 		void ReleaseNative()
 		{
-			Module1.delete(m_server_log);
+			if (m_owner)
+				Module1.delete(m_server_log);
 			m_server_log = (MT4.ServerLog*)0;
 		}
 
@@ -38,9 +39,13 @@ namespace Elviria.MT4Net
 
 		MT4.ServerLog *m_server_log;
 
-		public unsafe ServerLog(MT4.ServerLog* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe ServerLog(MT4.ServerLog* record, bool owner = true)
 		{
 			m_server_log = record;
+			m_owner = owner;
 		}
 	}
 }

@@ -75,7 +75,7 @@ namespace Elviria.MT4Net
 		{
 			get {
 				if (i < m_array_size && i >= 0)
-					return new ServerLog(m_server_log_array+i);
+					return new ServerLog(m_server_log_array+i, false);
 				throw new IndexOutOfRangeException();
 			}
 		}

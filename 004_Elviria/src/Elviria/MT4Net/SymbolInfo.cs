@@ -11,9 +11,13 @@ namespace Elviria.MT4Net
         /// </summary>
         unsafe MT4.SymbolInfo* m_symbol_info;
 
-        public unsafe SymbolInfo(MT4.SymbolInfo* record)
+        /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+        private bool m_owner;
+
+        public unsafe SymbolInfo(MT4.SymbolInfo* record, bool owner = true)
         {
             m_symbol_info = record;
+            m_owner = owner;
         }
 
         /// <summary>
@@ -146,7 +150,8 @@ namespace Elviria.MT4Net
         private unsafe void DisposeUnmanagedResources()
         {
             MT4.SymbolInfo* pointer = m_symbol_info;
-            Common.delete(pointer);
+            if (m_owner)
+                Common.delete(pointer);
             m_symbol_info = default(MT4.SymbolInfo*);
         }
 
@@ -166,7 +171,8 @@ namespace Elviria.MT4Net
         private unsafe void Dispose_finally(bool disposing)
         {
             MT4.SymbolInfo* pointer = m_symbol_info;
-            Common.delete(pointer);
+            if (m_owner)
+                Common.delete(pointer);
             m_symbol_info = default(MT4.SymbolInfo*);
         }
 

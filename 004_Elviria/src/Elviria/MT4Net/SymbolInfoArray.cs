@@ -96,7 +96,7 @@ namespace Elviria.MT4Net
                 // never leaves the block.
                 if (i < m_array_size && i >= 0)
                 {
-                    return new SymbolInfo((MT4.SymbolInfo*)((byte*)m_symbol_info_array + i * 112));
+                    return new SymbolInfo((MT4.SymbolInfo*)((byte*)m_symbol_info_array + i * 112), false);
                 }
                 throw new IndexOutOfRangeException();
             }

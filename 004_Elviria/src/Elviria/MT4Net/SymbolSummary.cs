@@ -11,9 +11,13 @@ namespace Elviria.MT4Net
         /// </summary>
         MT4.SymbolSummary* m_symbol_summary;
 
-        public unsafe SymbolSummary(MT4.SymbolSummary* record)
+        /// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+        private bool m_owner;
+
+        public unsafe SymbolSummary(MT4.SymbolSummary* record, bool owner = true)
         {
             m_symbol_summary = record;
+            m_owner = owner;
         }
         
         // Number of symbols
@@ -128,7 +132,8 @@ namespace Elviria.MT4Net
         /// </summary>
         void Delete()
         {
-            Elviria.MT4Net.Module1.delete(m_symbol_summary);
+            if (m_owner)
+                Elviria.MT4Net.Module1.delete(m_symbol_summary);
             m_symbol_summary = null;
         }
         /// <summary>
@@ -141,7 +146,8 @@ namespace Elviria.MT4Net
         }
         private void InternalDelete()
         {
-            Elviria.MT4Net.Module1.delete(m_symbol_summary);
+            if (m_owner)
+                Elviria.MT4Net.Module1.delete(m_symbol_summary);
             m_symbol_summary = null;
         
         }

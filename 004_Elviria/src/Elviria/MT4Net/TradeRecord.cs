@@ -12,9 +12,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private unsafe MT4.TradeRecord* m_trade_record = null;
 
-		public unsafe TradeRecord(MT4.TradeRecord* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe TradeRecord(MT4.TradeRecord* record, bool owner = true)
 		{
 			m_trade_record = record;
+			m_owner = owner;
 		}
 		public unsafe int Order
 		{
@@ -411,11 +415,13 @@ namespace Elviria.MT4Net
 		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing) {
-				delete((void*)m_trade_record);
+				if (m_owner)
+					delete((void*)m_trade_record);
 				m_trade_record = null;
 			}
 			else {
-				delete((void*)m_trade_record);
+				if (m_owner)
+					delete((void*)m_trade_record);
 				m_trade_record = null;
 			}
 		}

@@ -158,7 +158,7 @@ namespace Elviria.MT4Net
 				{
 					// Pointer arithmetic steps by whole structures, so i = 2 addresses the third
 					// record. The wrapper is handed an address inside this array.
-					return new TradeRecord(m_trade_record_array + i);
+					return new TradeRecord(m_trade_record_array + i, false);
 				}
 				else
 				{

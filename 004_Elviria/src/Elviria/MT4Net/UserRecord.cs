@@ -13,9 +13,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private unsafe MT4.UserRecord* m_user_record = null;
 
-		public unsafe UserRecord(MT4.UserRecord* record)
+		/// <summary>False for a wrapper over memory that an array or the record that holds it owns; it frees nothing.</summary>
+		private bool m_owner;
+
+		public unsafe UserRecord(MT4.UserRecord* record, bool owner = true)
 		{
 			m_user_record = record;
+			m_owner = owner;
 		}
 		public unsafe int Login
 		{
@@ -327,11 +331,13 @@ namespace Elviria.MT4Net
 			if (disposing) {
 				// The pointer is set to null right after delete, so a second Dispose call passes
 				// null rather than the freed address.
-				delete((void*)m_user_record);
+				if (m_owner)
+					delete((void*)m_user_record);
 				m_user_record = null;
 			}
 			else {
-				delete((void*)m_user_record);
+				if (m_owner)
+					delete((void*)m_user_record);
 				m_user_record = null;
 			}
 		}

@@ -92,9 +92,9 @@ namespace Elviria.MT4Net
 				if ((i >= m_array_size | i < 0)) {
 					throw new IndexOutOfRangeException();
 				}
-				// Points into the middle of the array; the element wrapper's own disposal path
-				// calls delete on that interior pointer.
-				return new UserRecord(m_user_record_array + i);
+				// Points into the middle of the array, so the element wrapper does not own it and
+				// frees nothing.
+				return new UserRecord(m_user_record_array + i, false);
 			}
 		}
 

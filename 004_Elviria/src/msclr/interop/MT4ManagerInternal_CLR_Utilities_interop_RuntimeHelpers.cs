@@ -19,11 +19,12 @@ namespace msclr.interop
       private void destruct_instance()
       {
          NativeHelpers.DeleteArray(_ptr);
+         _ptr = null;
       }
 
       /// <summary>
-      /// The buffer is freed on both the Dispose and the finalizer path, so a second Dispose call
-      /// frees the same pointer again because _ptr is never reset.
+      /// The buffer is freed on both the Dispose and the finalizer path; _ptr is reset, so a second
+      /// Dispose call frees nothing.
       /// </summary>
       [HandleProcessCorruptedStateExceptions]
       protected virtual void Dispose(bool disposing)
@@ -63,6 +64,7 @@ namespace msclr.interop
          // A zero handle means nothing was allocated, so freeing is skipped.
          if (_ip != IntPtr.Zero)
             Marshal.FreeHGlobal(_ip);
+         _ip = IntPtr.Zero;
       }
 
       [HandleProcessCorruptedStateExceptions]
