@@ -56,7 +56,8 @@ namespace MultiMAMConfigurationTool.Tests
                 Assert.Equal("1000", director.MasterLogin);
 
                 server.Reply = f => "<St><Cmd>OTHER</Cmd><Own>LogonDataManager</Own></St>";
-                logon.LogonToConnection(server.Address, "1000", "secret");
+                logon.LogonToConnection(server.Address, "1000", "a<b>&c");
+                Assert.EndsWith("<MLog>1000</MLog><Pwd>a&lt;b&gt;&amp;c</Pwd></St>\n", server.NextFrame());
                 Assert.Contains("Unknown Command: OTHER", log.Messages());
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using MultiMAMConfigurationTool.Models;
 using Xunit;
@@ -38,6 +39,10 @@ namespace MultiMAMConfigurationTool.Tests
             connections.ChangeConnectionName("127.0.0.1:443", "10.1.1.1:4430");
             Assert.Same(connection, connections["10.1.1.1:4430"]);
             Assert.False(connections.ContainsKey("127.0.0.1:443"));
+            connections.Add("taken", new Connection { ConnectionName = "taken" });
+            Assert.Throws<ArgumentException>(() => connections.ChangeConnectionName("10.1.1.1:4430", "taken"));
+            Assert.Same(connection, connections["10.1.1.1:4430"]);
+            Assert.Equal("10.1.1.1:4430", connection.ConnectionName);
 
             connections.ChangeConnectionStatus("10.1.1.1:4430", "Invalid Server");
             connections.ChangeConnectionStatus("10.1.1.1:4430", "Invalid Server");

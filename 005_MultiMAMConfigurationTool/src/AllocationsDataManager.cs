@@ -176,6 +176,9 @@ namespace MultiMAMConfigurationTool
 
         private readonly List<AllocationData> _list = new List<AllocationData>(); // list of allocation objects returned from the server
 
+        // Blocks handed to a pool thread and not parsed yet; the last block waits for them
+        private int _blocksInBackground;
+
         // Read only fields that cannot be changed once an allocation has been created
         private readonly Dictionary<string, AllocationReadOnlyFields> _serverCopyOfAllocationReadOnlyFields = new Dictionary<string, AllocationReadOnlyFields>();
 
@@ -288,9 +291,10 @@ namespace MultiMAMConfigurationTool
                 else
                 {
                     log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", currentBlock, totalBlocks, uniqueId));
+                    SpinWait.SpinUntil(() => Volatile.Read(ref _blocksInBackground) == 0);
                     PostMessageToUI("AllocationsDataResponse", ParseAllocationDataResponse(data));
-                    // Counts and balance are refreshed only after the last block, once _list is
-                    // meant to hold every account.
+                    // Counts and balance are refreshed only after the last block, once _list
+                    // holds every account.
                     UpdateActiveInactiveLabels();
                     UpdateMasterBalance(data);
                 }
@@ -557,9 +561,12 @@ namespace MultiMAMConfigurationTool
             }
 
 
-            // Returns the shared list itself after the lock is released, so the UI gets a live
-            // reference that later blocks keep changing.
-            return _list;
+            // Returns a copy taken under the lock, so later blocks do not change the list the UI
+            // enumerates.
+            lock (_locker)
+            {
+                return new List<AllocationData>(_list);
+            }
         }
 
         /// <summary>
@@ -618,17 +625,25 @@ namespace MultiMAMConfigurationTool
                     {
                         // A pool worker gets its state as object, so it is cast back to the tuple
                         // built in QueueUserWorkItem below.
-                        var result = state as Tuple<string, int, int, string>;
-                        if (result == null)
+                        try
                         {
-                            log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
-                            return;
-                        }
+                            var result = state as Tuple<string, int, int, string>;
+                            if (result == null)
+                            {
+                                log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
+                                return;
+                            }
 
-                        log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", result.Item2, result.Item3, result.Item4));
-                        PostMessageToUI("AllocationsDataResponse", ParseAllocationDataResponse(result.Item1));
+                            log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", result.Item2, result.Item3, result.Item4));
+                            PostMessageToUI("AllocationsDataResponse", ParseAllocationDataResponse(result.Item1));
+                        }
+                        finally
+                        {
+                            Interlocked.Decrement(ref _blocksInBackground);
+                        }
                     });
 
+            Interlocked.Increment(ref _blocksInBackground);
             ThreadPool.QueueUserWorkItem(worker_thread, Tuple.Create(data, currentBlock, totalBlocks, uid));
         }
 

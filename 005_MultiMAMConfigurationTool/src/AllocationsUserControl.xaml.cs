@@ -155,13 +155,18 @@ namespace MultiMAMConfigurationTool
             }
         }
 
+        private static bool _dataGridSetupDone;
+
         /// <summary>
-        /// Changes DataContext metadata for every DataGrid in the process, and runs on every
-        /// Startup. OverrideMetadata throws if the same type is overridden more than once, so this
-        /// can execute successfully only once per type.
+        /// Changes DataContext metadata for every DataGrid in the process. AddOwner and
+        /// OverrideMetadata throw if the same type is set up more than once, so only the first
+        /// Startup does it.
         /// </summary>
         private static void SetupDataContextForDataGrid()
         {
+            if (_dataGridSetupDone)
+                return;
+            _dataGridSetupDone = true;
             FrameworkElement.DataContextProperty.AddOwner(typeof(DataGridColumn));
             FrameworkElement.DataContextProperty.OverrideMetadata(
                 typeof(DataGrid),
@@ -190,7 +195,7 @@ namespace MultiMAMConfigurationTool
             // Runs on a worker thread. The data arrives later as an AllocationsDataResponse
             // message, which is marshalled to the UI thread.
             backgroundWorker.DoWork += (o, ea) => GetDataManager().GetAllocationDetails();
-            backgroundWorker.RunWorkerCompleted += delegate
+            backgroundWorker.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs ea)
             {
                 // The button stays disabled until the worker finishes, which blocks overlapping
                 // refreshes.
@@ -199,6 +204,7 @@ namespace MultiMAMConfigurationTool
                     mainBusyIndicator.IsBusy = false;
                     btn.IsEnabled = true;
                 }));
+                ReportWorkerError(ea.Error, "The allocations could not be loaded.");
             };
             // Disabled before the worker starts, so a second click cannot start another refresh.
             btn.IsEnabled = false;
@@ -218,6 +224,12 @@ namespace MultiMAMConfigurationTool
                 throw new ArgumentNullException("e");
             }
 
+            var btn = sender as Button;
+            if (btn == null)
+            {
+                return;
+            }
+
             var backgroundWorker = new BackgroundWorker();
             // The update must finish before the reload, so the grid shows the settings as they
             // stand after the update.
@@ -231,8 +243,12 @@ namespace MultiMAMConfigurationTool
                 Dispatcher.Invoke(new Action(() =>
                 {
                     mainBusyIndicator.IsBusy = false;
+                    btn.IsEnabled = true;
                 }));
+                ReportWorkerError(ea.Error, "The changes could not be applied.");
             };
+            // Disabled before the worker starts, so a second click cannot start another update.
+            btn.IsEnabled = false;
             mainBusyIndicator.IsBusy = true;
             backgroundWorker.RunWorkerAsync();
         }

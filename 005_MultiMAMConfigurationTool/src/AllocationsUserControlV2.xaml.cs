@@ -135,8 +135,15 @@ namespace MultiMAMConfigurationTool
             }
         }
 
+        private static bool _dataGridSetupDone;
+
         private static void SetupDataContextForDataGrid()
         {
+            // AddOwner and OverrideMetadata throw if the same type is set up more than once, so
+            // only the first Startup does it.
+            if (_dataGridSetupDone)
+                return;
+            _dataGridSetupDone = true;
             //"DataGridColumn doesn't inherit the DataContext"—so register the column as a "DataContext" owner to enable DataContext propagation.
             DataContextProperty.AddOwner(typeof(DataGridColumn));
             // Setting Inherits on DataGrid's DataContext metadata, with this callback, is what
@@ -172,6 +179,7 @@ namespace MultiMAMConfigurationTool
                     mainBusyIndicator.IsBusy = false;
                     btn.IsEnabled = true;
                 });
+                ReportWorkerError(ea.Error, "The allocations could not be loaded.");
             };
 
             // The button is disabled and the busy indicator is shown before the worker starts, and
@@ -208,6 +216,7 @@ namespace MultiMAMConfigurationTool
                 {
                     mainBusyIndicator.IsBusy = false;
                 });
+                ReportWorkerError(ea.Error, "The changes could not be applied.");
             };
             mainBusyIndicator.IsBusy = true;
             bw.RunWorkerAsync();
@@ -268,6 +277,8 @@ namespace MultiMAMConfigurationTool
                 {
                     mainBusyIndicator.IsBusy = false;
                 });
+                // A failure inside the worker lands here, not in the catch above.
+                ReportWorkerError(ea.Error, "The allocations could not be refreshed.");
             };
             mainBusyIndicator.IsBusy = true;
             bw.RunWorkerAsync();
@@ -275,7 +286,7 @@ namespace MultiMAMConfigurationTool
 
         private void Main_Refresh_BtnImg_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            Refresh();
+            Main_Refresh_MouseUp((Image)sender);
         }
 
         private void Main_Refresh_MouseUp(Image actionImage)
@@ -293,12 +304,13 @@ namespace MultiMAMConfigurationTool
                 GetDataManager().UpdateAllocationDetails();
                 GetDataManager().GetAllocationDetails();
             };
+            bw.RunWorkerCompleted += (o, ea) => ReportWorkerError(ea.Error, "The changes could not be applied.");
             bw.RunWorkerAsync();
         }
 
         private void Main_ApplyChanges_BtnImg_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            ApplySetting();
+            Main_ApplyChanges_MouseUp((Image)sender);
         }
 
         private void Main_ApplyChanges_MouseUp(Image actionImage)
@@ -389,10 +401,11 @@ namespace MultiMAMConfigurationTool
             }
             else if (currentExclusion == 1)
             {
-                // Moving directly between Full and Allocation only shows a message here.
+                // Moving directly between Full and Allocation is refused: the click is handled, so
+                // the item is not selected.
                 if (val == 2)
                 {
-                    e.Handled = false;
+                    e.Handled = true;
                     MessageBox.Show("You can only move from Full to Included.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
@@ -401,7 +414,7 @@ namespace MultiMAMConfigurationTool
             {
                 if (val == 1)
                 {
-                    e.Handled = false;
+                    e.Handled = true;
                     MessageBox.Show("You can only move from Allocation to Included.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
@@ -487,7 +500,7 @@ namespace MultiMAMConfigurationTool
 
             var tmp = sender as TextBox;
 
-            tmp.Text.Replace(".", "");
+            tmp.Text = tmp.Text.Replace(".", "");
 
             if (tmp.Text.Equals(""))
             {

@@ -248,6 +248,7 @@ namespace MultiMAMConfigurationTool
                     "Info",
                     MessageBoxButton.OK,
                     MessageBoxImage.Warning);
+                return;
             }
 
             // The address must contain exactly one colon. "host:443" gives ["host", "443"], while

@@ -95,10 +95,10 @@ namespace MultiMAMConfigurationTool
         {
             var sb = new StringBuilder();
             // The message is header, login element, password element, then trailer. The user name
-            // and password are inserted as given.
+            // and password are inserted with their markup characters escaped.
             sb.Append(CommonMessageHeader(Name, Utils.Commands.CommandCheckMasterLoginRequest));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, "<{0}>{1}</{2}>", Utils.Commands.TagLogin, username, Utils.Commands.TagLogin));
-            sb.Append(string.Format(CultureInfo.InvariantCulture, "<{0}>{1}</{2}>", Utils.Commands.TagPassword, password, Utils.Commands.TagPassword));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, "<{0}>{1}</{2}>", Utils.Commands.TagLogin, System.Security.SecurityElement.Escape(username), Utils.Commands.TagLogin));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, "<{0}>{1}</{2}>", Utils.Commands.TagPassword, System.Security.SecurityElement.Escape(password), Utils.Commands.TagPassword));
             sb.Append(CommonMessageTrailer());
 
             return sb.ToString();

@@ -348,9 +348,13 @@ namespace MultiMAMConfigurationTool
                 GetDataManager().GetMasterOrders();
             };
 
-            // This runs whether or not DoWork threw, so the indicator is always cleared. Any error
-            // in ea.Error is not read here.
-            bw.RunWorkerCompleted += (o, ea) => Dispatcher.Invoke(( Action)(() => { mainBusyIndicator.IsBusy = false; }));
+            // This runs whether or not DoWork threw, so the indicator is always cleared. An error
+            // in ea.Error is logged and shown.
+            bw.RunWorkerCompleted += (o, ea) =>
+            {
+                Dispatcher.Invoke(( Action)(() => { mainBusyIndicator.IsBusy = false; }));
+                WpfBaseUserControl.ReportWorkerError(ea.Error, "The allocations or master orders could not be loaded.");
+            };
             mainBusyIndicator.IsBusy = true;         
             bw.RunWorkerAsync();
         }

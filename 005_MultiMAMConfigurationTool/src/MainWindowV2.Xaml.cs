@@ -71,10 +71,9 @@ namespace MultiMAMConfigurationTool
 
 			try
 			{
-				// Combining with an absolute base directory gives an absolute path, even though
-				// the Uri is marked relative. Any failure to load the icon is ignored, and the
-				// default icon is kept.
-				Uri iconUri = new Uri(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "applicationIcon.ico"), UriKind.Relative);
+				// Combining with an absolute base directory gives an absolute path, so the Uri is
+				// absolute. Any failure to load the icon is ignored, and the default icon is kept.
+				Uri iconUri = new Uri(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "applicationIcon.ico"), UriKind.Absolute);
 
 				//UI Icon
 				base.Icon = System.Windows.Media.Imaging.BitmapFrame.Create(iconUri);
@@ -498,8 +497,8 @@ namespace MultiMAMConfigurationTool
 			var bw = new BackgroundWorker();
 
 			// Exceptions thrown here are not caught inside the worker. BackgroundWorker hands them
-			// to RunWorkerCompleted through ea.Error, which this handler does not read, so the
-			// indicator is still cleared.
+			// to RunWorkerCompleted through ea.Error, which that handler logs and shows after the
+			// indicator is cleared.
 			bw.DoWork += new DoWorkEventHandler(
 				delegate(object o, DoWorkEventArgs ea)
 				{
@@ -516,6 +515,7 @@ namespace MultiMAMConfigurationTool
 					{
 						mainBusyIndicator.IsBusy = false;
 					}));
+					WpfBaseUserControl.ReportWorkerError(ea.Error, "The allocations or master orders could not be loaded.");
 				});
 
 			mainBusyIndicator.IsBusy = true;
@@ -552,9 +552,10 @@ namespace MultiMAMConfigurationTool
 					bool deletedItem = false;
 
 					//close and reopen explorer.exe to free icons
-					Process explorerProc = Process.Start("taskkill", "/F /IM explorer.exe");
-
-					explorerProc.WaitForExit(2000);
+					using (Process explorerProc = Process.Start("taskkill", "/F /IM explorer.exe"))
+					{
+						explorerProc.WaitForExit(2000);
+					}
 					Thread.Sleep(5000);
 
 					//https://msdn.microsoft.com/en-us/library/windows/desktop/bb762118(v=vs.85).aspx
@@ -571,14 +572,20 @@ namespace MultiMAMConfigurationTool
 					//check app data folder for files to delete
 					if (File.Exists(appDataIconCache))
 					{
-						// A failure deleting this file, or the file at the older location, falls
-						// through to the outer handler. That skips the remaining steps, including
-						// restarting Explorer.
-						File.Delete(appDataIconCache);
-						Thread.Sleep(250);
+						// A failure deleting this file, or the file at the older location, is
+						// logged as for the files below, so Explorer is still restarted.
+						try
+						{
+							File.Delete(appDataIconCache);
+							Thread.Sleep(250);
 
-						log.Info("Deleting: " + appDataIconCache);
-						deletedItem = true;
+							log.Info("Deleting: " + appDataIconCache);
+							deletedItem = true;
+						}
+						catch (Exception deleteEx)
+						{
+							log.Error("Error deleting icon db: " + deleteEx.Message);
+						}
 					}
 					else
 					{
@@ -588,11 +595,18 @@ namespace MultiMAMConfigurationTool
 					//check app data for xp folder for files to delete
 					if (File.Exists(xpAppDataIconCache))
 					{
-						File.Delete(xpAppDataIconCache);
-						Thread.Sleep(250);
+						try
+						{
+							File.Delete(xpAppDataIconCache);
+							Thread.Sleep(250);
 
-						log.Info("Deleting: " + xpAppDataIconCache);
-						deletedItem = true;
+							log.Info("Deleting: " + xpAppDataIconCache);
+							deletedItem = true;
+						}
+						catch (Exception deleteEx)
+						{
+							log.Error("Error deleting icon db: " + deleteEx.Message);
+						}
 					}
 					else
 					{
@@ -636,7 +650,9 @@ namespace MultiMAMConfigurationTool
 					}
 
 					//restart explorer
-					Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "explorer.exe"));
+					using (Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "explorer.exe")))
+					{
+					}
 					Thread.Sleep(250);
 
 					if (deletedItem)

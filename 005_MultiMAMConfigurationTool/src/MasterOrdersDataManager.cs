@@ -31,6 +31,8 @@ namespace MultiMAMConfigurationTool
     /// the caller's thread, and changes to it are made under _locker.
     /// </summary>
     private readonly List<OrdersData> _list = new List<OrdersData>();
+    // Blocks handed to a pool thread and not parsed yet; the last block waits for them
+    private int _blocksInBackground;
     private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     private static readonly object _locker = new object();
 
@@ -116,6 +118,7 @@ namespace MultiMAMConfigurationTool
               else
               {
                   log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", currentBlock, totalBlocks, uid));
+                  SpinWait.SpinUntil(() => Volatile.Read(ref _blocksInBackground) == 0);
                   PostMessageToUI("MasterOrdersDataResponse", ParseMasterOrdersResponse(data));
               }
 
@@ -206,9 +209,10 @@ namespace MultiMAMConfigurationTool
                 _list.Add(GetIndividualOrderData(data, string.Format(CultureInfo.InvariantCulture, "{0}/{1}{2}/", Commands.TagMasterOrders,
                                                                      Commands.TagMasterOrder, y)));
 
-        // Returns the shared list itself, not a copy, so each post carries every order gathered so
-        // far for the current reply.
-        return _list;
+        // Returns a copy taken under the lock; each post carries every order gathered so far for
+        // the current reply.
+        lock (_locker)
+            return new List<OrdersData>(_list);
     }
 
     private void SendMasterOrdersRequest()
@@ -222,12 +226,17 @@ namespace MultiMAMConfigurationTool
           // is logged and dropped.
           WaitCallback callback = state =>
           {
-              var args = state as Tuple<string, int, int, string> ;
-              if (args == null) 
-              { log.Error("UpdateCollectionInBackground: argument passed to worker thread is null"); return; }
-              log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", args.Item2, args.Item3, args.Item4));
-              PostMessageToUI("MasterOrdersDataResponse", ParseMasterOrdersResponse(args.Item1));
+              try
+              {
+                  var args = state as Tuple<string, int, int, string> ;
+                  if (args == null) 
+                  { log.Error("UpdateCollectionInBackground: argument passed to worker thread is null"); return; }
+                  log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", args.Item2, args.Item3, args.Item4));
+                  PostMessageToUI("MasterOrdersDataResponse", ParseMasterOrdersResponse(args.Item1));
+              }
+              finally { Interlocked.Decrement(ref _blocksInBackground); }
           };
+          Interlocked.Increment(ref _blocksInBackground);
           ThreadPool.QueueUserWorkItem(callback, Tuple.Create(data, currentBlock, totalBlocks, uid));
       }
     #endregion

@@ -68,8 +68,7 @@ namespace MultiMAMConfigurationTool
           lock (_locker)
           {
             if (_masterOrders.Count > 0) _masterOrders.Clear();
-            // ToArray copies the list before iterating, since a pool thread may still be adding
-            // the next block to it.
+            // The posted list is the manager's copy, so no pool thread adds to it while it is read.
             foreach (var o in list.ToArray()) _masterOrders.Add(o);
           }
 
@@ -113,6 +112,7 @@ namespace MultiMAMConfigurationTool
                                                                        {
                                                                            busyIndicator.IsBusy = false;
                                                                            btn.IsEnabled = true;
+                                                                           ReportWorkerError(ea.Error, "The master orders could not be requested.");
                                                                        }));
       btn.IsEnabled = false;
       busyIndicator.IsBusy = true;

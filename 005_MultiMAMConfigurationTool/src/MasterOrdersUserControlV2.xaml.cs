@@ -68,7 +68,7 @@ namespace MultiMAMConfigurationTool
           if (list == null) return;
 
           // Each post carries the whole list gathered so far, so the grid is emptied before
-          // refilling. ToArray copies the list while a pool thread may still add to it.
+          // refilling. The posted list is the manager's copy, so no pool thread adds to it.
           lock (_locker)
           {
             if (_masterOrders.Count > 0) _masterOrders.Clear();
@@ -121,6 +121,7 @@ namespace MultiMAMConfigurationTool
                                                                        {
                                                                            busyIndicator.IsBusy = false;
                                                                            btn.IsEnabled = true;
+                                                                           ReportWorkerError(ea.Error, "The master orders could not be requested.");
                                                                        }));
       btn.IsEnabled = false;
       busyIndicator.IsBusy = true;
@@ -188,7 +189,7 @@ namespace MultiMAMConfigurationTool
 
     private void Main_GetOrders_BtnImg_MouseUp(object sender, MouseButtonEventArgs e)
     {
-      GetOrders();
+      Main_GetOrders_MouseUp((Image)sender);
     }
 
     private void Main_GetOrders_MouseUp(Image actionImage)
@@ -213,6 +214,7 @@ namespace MultiMAMConfigurationTool
       bw.RunWorkerCompleted += (o, ea) => Dispatcher.Invoke(new Action(() =>
                                                                        {
                                                                            busyIndicator.IsBusy = false;
+                                                                           ReportWorkerError(ea.Error, "The master orders could not be requested.");
                                                                        }));
       busyIndicator.IsBusy = true;
       bw.RunWorkerAsync();

@@ -131,8 +131,9 @@ namespace MultiMAMConfigurationTool
             {
                 // Raised on the thread that called RunWorkerAsync, here the UI thread, so the
                 // indicator is cleared whether DoWork finished or threw; an exception in DoWork
-                // lands only in ea.Error and is not shown.
+                // lands in ea.Error and is logged and shown.
                 Dispatcher.Invoke(new Action(() => { mainBusyIndicator.IsBusy = false; }));                  
+                ReportWorkerError(ea.Error, "The master orders could not be requested.");
             };
 
             // Set before the worker starts so the indicator is already up when DoWork begins;
@@ -235,6 +236,7 @@ namespace MultiMAMConfigurationTool
             m_worker.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs ea)
             {
                 Dispatcher.Invoke(new Action(() => { mainBusyIndicator.IsBusy = false; }));
+                ReportWorkerError(ea.Error, "The allocations could not be loaded.");
             };
 
             mainBusyIndicator.IsBusy = true;
@@ -267,6 +269,7 @@ namespace MultiMAMConfigurationTool
             m_worker.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs ea)
             {
                 Dispatcher.Invoke(new Action(() => { mainBusyIndicator.IsBusy = false; }));
+                ReportWorkerError(ea.Error, "The changes could not be applied.");
             };
 
             mainBusyIndicator.IsBusy = true;

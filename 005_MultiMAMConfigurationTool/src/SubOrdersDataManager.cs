@@ -28,6 +28,8 @@ namespace MultiMAMConfigurationTool
         private static readonly object _locker = new object();
         // each master order is mapped to a list of suborders
         private readonly Dictionary<int, List<OrdersData>> _mapOfMasterToSubOrders = new Dictionary<int, List<OrdersData>>();
+        // Blocks handed to a pool thread and not parsed yet; the last block waits for them
+        private int _blocksInBackground;
         #endregion
 
         #region Properties
@@ -122,8 +124,9 @@ namespace MultiMAMConfigurationTool
                 }
 
                 log.Info(String.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", currentBlock, totalBlocks, uid));
-                // The list posted here is the cached list itself, so later blocks or a clear also
-                // change what the UI received.
+                // The list posted here is a copy of the cached list, taken once the earlier blocks
+                // are parsed.
+                SpinWait.SpinUntil(() => Volatile.Read(ref _blocksInBackground) == 0);
                 PostMessageToUI("ShowSubOrders", ParseSubOrdersResponse(data, masterOrder));
 
                 return;
@@ -243,7 +246,7 @@ namespace MultiMAMConfigurationTool
                     log.Info(String.Format(CultureInfo.InvariantCulture, "Master Order {0} not found in Suborder collection", masterOrder));
                     return new List<OrdersData>();
                 }
-                return _mapOfMasterToSubOrders[masterOrder];
+                return new List<OrdersData>(_mapOfMasterToSubOrders[masterOrder]);
             }
             finally
             {
@@ -252,8 +255,8 @@ namespace MultiMAMConfigurationTool
         }
 
         /// <summary>
-        /// Appends the sub-orders of this block to the master order's cached list and returns that
-        /// list, so the list grows block by block until the next block 1 clears it.
+        /// Appends the sub-orders of this block to the master order's cached list and returns a copy
+        /// of that list, which grows block by block until the next block 1 clears it.
         /// </summary>
         private IEnumerable<OrdersData> ParseSubOrdersResponse(String data, int masterOrder)
         {
@@ -278,7 +281,7 @@ namespace MultiMAMConfigurationTool
                 {
                     _mapOfMasterToSubOrders[masterOrder].Add(GetIndividualOrderData(data, String.Format(CultureInfo.InvariantCulture, "{0}/{1}{2}/", Commands.TagSubOrders, Commands.TagSubOrder, i)));
                 }
-                return _mapOfMasterToSubOrders[masterOrder];
+                return new List<OrdersData>(_mapOfMasterToSubOrders[masterOrder]);
             }
             finally
             {
@@ -294,18 +297,26 @@ namespace MultiMAMConfigurationTool
                 // The state is packed into a Tuple because QueueUserWorkItem passes only one
                 // object: Item1 is the data, Item2 the master order, Item3 and Item4 the block
                 // numbers, and Item5 the uid.
-                var tuple = state as Tuple<String, int, int, int, String>;
-                if (tuple == null)
+                try
                 {
-                    log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
-                    return;
-                }
+                    var tuple = state as Tuple<String, int, int, int, String>;
+                    if (tuple == null)
+                    {
+                        log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
+                        return;
+                    }
 
-                log.Info(String.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", tuple.Item3, tuple.Item4, tuple.Item5));
-                PostMessageToUI("SetOrderHeader", tuple.Item2);
-                PostMessageToUI("ShowSubOrders", ParseSubOrdersResponse(tuple.Item1, tuple.Item2));
+                    log.Info(String.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", tuple.Item3, tuple.Item4, tuple.Item5));
+                    PostMessageToUI("SetOrderHeader", tuple.Item2);
+                    PostMessageToUI("ShowSubOrders", ParseSubOrdersResponse(tuple.Item1, tuple.Item2));
+                }
+                finally
+                {
+                    Interlocked.Decrement(ref _blocksInBackground);
+                }
             };
 
+            Interlocked.Increment(ref _blocksInBackground);
             ThreadPool.QueueUserWorkItem(worker, Tuple.Create(data, masterOrder, currentBlock, totalBlocks, uid));
         }
         #endregion

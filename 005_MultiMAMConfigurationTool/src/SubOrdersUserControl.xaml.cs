@@ -88,9 +88,8 @@ namespace MultiMAMConfigurationTool
                                     _subOrders.Clear();
                                 }
 
-                                // ToArray copies the list first, because the data manager's
-                                // background parse may be appending to this same list while it is
-                                // enumerated.
+                                // The posted list is the data manager's copy, so its background
+                                // parse does not append to it while it is enumerated.
                                 foreach (var sub in orders.ToArray())
                                 {
                                     _subOrders.Add(sub);
@@ -160,6 +159,7 @@ namespace MultiMAMConfigurationTool
                 // Only the sending of the request is covered by the busy indicator; it turns off
                 // when the send returns, not when the reply blocks arrive.
                 Dispatcher.Invoke(new Action(() => { busyIndicator.IsBusy = false; }));
+                ReportWorkerError(ea.Error, "The sub-orders could not be requested.");
             };
 
             busyIndicator.IsBusy = true;

@@ -140,6 +140,7 @@ namespace MultiMAMConfigurationTool
             bgWorker.RunWorkerCompleted += (o, ea) =>
             {
                 Dispatcher.Invoke(new Action(() => { busyIndicator.IsBusy = false; }));
+                ReportWorkerError(ea.Error, "The sub-orders could not be requested.");
             };
 
             busyIndicator.IsBusy = true;

@@ -1,5 +1,7 @@
+using log4net;
 using MultiMAMConfigurationTool.Utils;
 using System;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
@@ -13,6 +15,7 @@ namespace MultiMAMConfigurationTool
     {
         #region Member Variables
         private ManagingDirector director;
+        private static readonly ILog log = LogManager.GetLogger(typeof(WpfBaseUserControl));
 
         private delegate void DelegateOnDataManagerMessage(String type, Object data);
         #endregion
@@ -133,6 +136,15 @@ namespace MultiMAMConfigurationTool
         // This function begins the user controls execution
         public virtual void Startup()
         {
+        }
+
+        // Logs the error a background worker ended with and tells the user what failed; no error, nothing happens
+        public static void ReportWorkerError(Exception error, String whatFailed)
+        {
+            if (error == null) return;
+
+            log.Error(whatFailed, error);
+            MessageBox.Show("An error occured: " + whatFailed + " The error has been logged.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         #endregion
     }

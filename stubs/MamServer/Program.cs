@@ -74,8 +74,8 @@ namespace MamServer
 
         private static XElement Parse(string xml)
         {
-            // Raw ampersands are allowed in the text, as the program's GetTag reads them.
-            return XElement.Parse(xml.Replace("&", "&amp;"));
+            // The program escapes the markup characters in what the user types, so requests are plain XML.
+            return XElement.Parse(xml);
         }
 
         private static string Tag(XElement element, string name)

@@ -32,11 +32,12 @@ namespace MultiMAMConfigurationTool.Models
             var dictionaryValue = this[connectionName];
             if (dictionaryValue.ConnectionName == newName) { return; }
 
+            // A name already in use is refused before anything changes, so no connection is lost.
+            if (ContainsKey(newName)) { throw new ArgumentException("A connection with this name already exists", "newName"); }
+
             // need to remove the key (as key = connectionName) before updating the value within and adding it back to the 
             // dictionary with a new key
             Remove(connectionName);
-            // If newName is already a key, Add throws after the old entry has been removed, so the
-            // connection is lost.
             dictionaryValue.ConnectionName = newName;
             Add(newName, dictionaryValue);
             // Raised only after the entry is stored under its new key.
