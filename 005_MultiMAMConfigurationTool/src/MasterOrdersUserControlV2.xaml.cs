@@ -96,9 +96,10 @@ namespace MultiMAMConfigurationTool
     public override void Startup()
     {
       dataGrid.ItemsSource = _masterOrders;
-      var view = System.Windows.Data.CollectionViewSource.GetDefaultView(_masterOrders);
-      // Order is text, so rows sort by string: "10" before "9".
-      view.SortDescriptions.Add(new SortDescription("Order", ListSortDirection.Ascending));
+      var view = (System.Windows.Data.ListCollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(_masterOrders);
+      // Order is text holding a number, so a shorter number sorts first: "9" before "10".
+      view.CustomSort = Comparer<OrdersData>.Create((a, b) => a.Order.Length != b.Order.Length
+          ? a.Order.Length.CompareTo(b.Order.Length) : string.CompareOrdinal(a.Order, b.Order));
     }
 
     #region Methods
