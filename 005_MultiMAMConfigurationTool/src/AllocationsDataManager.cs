@@ -27,6 +27,9 @@ namespace MultiMAMConfigurationTool
     /// </summary>
     public class WpfBaseManager : Manager
     {
+        // Blocks handed to a pool thread by QueueBlock and not parsed yet
+        private int _blocksInBackground;
+
         public override string Assembly
         {
             get { return "MultiMAMConfigurationTool"; }
@@ -108,6 +111,34 @@ namespace MultiMAMConfigurationTool
             return string.Format(CultureInfo.InvariantCulture, "</{0}>", Commands.TagStart);
         }
 
+        /// <summary>
+        /// Parses a block that is not the last of its reply on a pool thread; WaitForQueuedBlocks
+        /// waits for every block queued here.
+        /// </summary>
+        protected void QueueBlock(WaitCallback parse, object state)
+        {
+            Interlocked.Increment(ref _blocksInBackground);
+            ThreadPool.QueueUserWorkItem(s =>
+            {
+                try
+                {
+                    parse(s);
+                }
+                finally
+                {
+                    Interlocked.Decrement(ref _blocksInBackground);
+                }
+            }, state);
+        }
+
+        /// <summary>
+        /// Called for the last block of a reply, so that it is parsed after the earlier ones.
+        /// </summary>
+        protected void WaitForQueuedBlocks()
+        {
+            SpinWait.SpinUntil(() => Volatile.Read(ref _blocksInBackground) == 0);
+        }
+
         protected void PostMessageToUI(string type, object data)
         {
             if (type == null)
@@ -175,9 +206,6 @@ namespace MultiMAMConfigurationTool
         private static readonly object _locker = new object();
 
         private readonly List<AllocationData> _list = new List<AllocationData>(); // list of allocation objects returned from the server
-
-        // Blocks handed to a pool thread and not parsed yet; the last block waits for them
-        private int _blocksInBackground;
 
         // Read only fields that cannot be changed once an allocation has been created
         private readonly Dictionary<string, AllocationReadOnlyFields> _serverCopyOfAllocationReadOnlyFields = new Dictionary<string, AllocationReadOnlyFields>();
@@ -291,7 +319,7 @@ namespace MultiMAMConfigurationTool
                 else
                 {
                     log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", currentBlock, totalBlocks, uniqueId));
-                    SpinWait.SpinUntil(() => Volatile.Read(ref _blocksInBackground) == 0);
+                    WaitForQueuedBlocks();
                     PostMessageToUI("AllocationsDataResponse", ParseAllocationDataResponse(data));
                     // Counts and balance are refreshed only after the last block, once _list
                     // holds every account.
@@ -625,26 +653,18 @@ namespace MultiMAMConfigurationTool
                     {
                         // A pool worker gets its state as object, so it is cast back to the tuple
                         // built in QueueUserWorkItem below.
-                        try
+                        var result = state as Tuple<string, int, int, string>;
+                        if (result == null)
                         {
-                            var result = state as Tuple<string, int, int, string>;
-                            if (result == null)
-                            {
-                                log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
-                                return;
-                            }
+                            log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
+                            return;
+                        }
 
-                            log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", result.Item2, result.Item3, result.Item4));
-                            PostMessageToUI("AllocationsDataResponse", ParseAllocationDataResponse(result.Item1));
-                        }
-                        finally
-                        {
-                            Interlocked.Decrement(ref _blocksInBackground);
-                        }
+                        log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", result.Item2, result.Item3, result.Item4));
+                        PostMessageToUI("AllocationsDataResponse", ParseAllocationDataResponse(result.Item1));
                     });
 
-            Interlocked.Increment(ref _blocksInBackground);
-            ThreadPool.QueueUserWorkItem(worker_thread, Tuple.Create(data, currentBlock, totalBlocks, uid));
+            QueueBlock(worker_thread, Tuple.Create(data, currentBlock, totalBlocks, uid));
         }
 
         /// <summary>

@@ -31,8 +31,6 @@ namespace MultiMAMConfigurationTool
     /// the caller's thread, and changes to it are made under _locker.
     /// </summary>
     private readonly List<OrdersData> _list = new List<OrdersData>();
-    // Blocks handed to a pool thread and not parsed yet; the last block waits for them
-    private int _blocksInBackground;
     private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     private static readonly object _locker = new object();
 
@@ -118,7 +116,7 @@ namespace MultiMAMConfigurationTool
               else
               {
                   log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", currentBlock, totalBlocks, uid));
-                  SpinWait.SpinUntil(() => Volatile.Read(ref _blocksInBackground) == 0);
+                  WaitForQueuedBlocks();
                   PostMessageToUI("MasterOrdersDataResponse", ParseMasterOrdersResponse(data));
               }
 
@@ -226,18 +224,13 @@ namespace MultiMAMConfigurationTool
           // is logged and dropped.
           WaitCallback callback = state =>
           {
-              try
-              {
-                  var args = state as Tuple<string, int, int, string> ;
-                  if (args == null) 
-                  { log.Error("UpdateCollectionInBackground: argument passed to worker thread is null"); return; }
-                  log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", args.Item2, args.Item3, args.Item4));
-                  PostMessageToUI("MasterOrdersDataResponse", ParseMasterOrdersResponse(args.Item1));
-              }
-              finally { Interlocked.Decrement(ref _blocksInBackground); }
+              var args = state as Tuple<string, int, int, string> ;
+              if (args == null) 
+              { log.Error("UpdateCollectionInBackground: argument passed to worker thread is null"); return; }
+              log.Info(string.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", args.Item2, args.Item3, args.Item4));
+              PostMessageToUI("MasterOrdersDataResponse", ParseMasterOrdersResponse(args.Item1));
           };
-          Interlocked.Increment(ref _blocksInBackground);
-          ThreadPool.QueueUserWorkItem(callback, Tuple.Create(data, currentBlock, totalBlocks, uid));
+          QueueBlock(callback, Tuple.Create(data, currentBlock, totalBlocks, uid));
       }
     #endregion
   }

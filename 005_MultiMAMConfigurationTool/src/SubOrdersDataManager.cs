@@ -28,8 +28,6 @@ namespace MultiMAMConfigurationTool
         private static readonly object _locker = new object();
         // each master order is mapped to a list of suborders
         private readonly Dictionary<int, List<OrdersData>> _mapOfMasterToSubOrders = new Dictionary<int, List<OrdersData>>();
-        // Blocks handed to a pool thread and not parsed yet; the last block waits for them
-        private int _blocksInBackground;
         #endregion
 
         #region Properties
@@ -126,7 +124,7 @@ namespace MultiMAMConfigurationTool
                 log.Info(String.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", currentBlock, totalBlocks, uid));
                 // The list posted here is a copy of the cached list, taken once the earlier blocks
                 // are parsed.
-                SpinWait.SpinUntil(() => Volatile.Read(ref _blocksInBackground) == 0);
+                WaitForQueuedBlocks();
                 PostMessageToUI("ShowSubOrders", ParseSubOrdersResponse(data, masterOrder));
 
                 return;
@@ -297,27 +295,19 @@ namespace MultiMAMConfigurationTool
                 // The state is packed into a Tuple because QueueUserWorkItem passes only one
                 // object: Item1 is the data, Item2 the master order, Item3 and Item4 the block
                 // numbers, and Item5 the uid.
-                try
+                var tuple = state as Tuple<String, int, int, int, String>;
+                if (tuple == null)
                 {
-                    var tuple = state as Tuple<String, int, int, int, String>;
-                    if (tuple == null)
-                    {
-                        log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
-                        return;
-                    }
+                    log.Error("UpdateCollectionInBackground: argument passed to worker thread is null");
+                    return;
+                }
 
-                    log.Info(String.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", tuple.Item3, tuple.Item4, tuple.Item5));
-                    PostMessageToUI("SetOrderHeader", tuple.Item2);
-                    PostMessageToUI("ShowSubOrders", ParseSubOrdersResponse(tuple.Item1, tuple.Item2));
-                }
-                finally
-                {
-                    Interlocked.Decrement(ref _blocksInBackground);
-                }
+                log.Info(String.Format(CultureInfo.InvariantCulture, "Processing block {0} of {1} for message uid {2}", tuple.Item3, tuple.Item4, tuple.Item5));
+                PostMessageToUI("SetOrderHeader", tuple.Item2);
+                PostMessageToUI("ShowSubOrders", ParseSubOrdersResponse(tuple.Item1, tuple.Item2));
             };
 
-            Interlocked.Increment(ref _blocksInBackground);
-            ThreadPool.QueueUserWorkItem(worker, Tuple.Create(data, masterOrder, currentBlock, totalBlocks, uid));
+            QueueBlock(worker, Tuple.Create(data, masterOrder, currentBlock, totalBlocks, uid));
         }
         #endregion
     }
