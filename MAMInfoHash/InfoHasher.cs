@@ -13,7 +13,7 @@ namespace MAMInfoHash
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00
         };
 
-        private static readonly byte[] secretSalt =
+        private static readonly byte[] secretIv =
             { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
         public byte[] Encrypt(object data)
@@ -59,7 +59,7 @@ namespace MAMInfoHash
             using (var myRijndael = new RijndaelManaged())
             {
                 myRijndael.Key = secretKey;
-                myRijndael.IV = secretSalt;
+                myRijndael.IV = secretIv;
 
                 var decryptor = myRijndael.CreateDecryptor(myRijndael.Key, myRijndael.IV);
 
@@ -84,7 +84,7 @@ namespace MAMInfoHash
             using (var aesAlg = new RijndaelManaged())
             {
                 aesAlg.Key = secretKey;
-                aesAlg.IV = secretSalt;
+                aesAlg.IV = secretIv;
                 var encryptor = aesAlg.CreateEncryptor(aesAlg.Key, aesAlg.IV);
 
                 using (var msEncrypt = new MemoryStream())
