@@ -329,22 +329,11 @@ namespace MultiMAMConfigurationTool.Utils
                 return null;
             }
             mgr.Director = this;
-            var lockTaken = false; object obj = null;
-            try
+            lock ( _locker )
             {
-                // Monitor.Enter with ref lockTaken ensures Exit runs only if the lock was really
-                // taken, even when an exception is thrown partway.
-                Monitor.Enter( obj = _locker, ref lockTaken );
                 if ( !_dictManagers.ContainsKey( className ) )
                 {
                     _dictManagers.Add( className, mgr );
-                }
-            }
-            finally
-            {
-                if ( lockTaken )
-                {
-                    Monitor.Exit( obj );
                 }
             }
             // Initialize and LoadSettings are called outside the lock, after registration, so the
@@ -362,10 +351,7 @@ namespace MultiMAMConfigurationTool.Utils
                 return;
             }
             _socket.DataReceived -= SocketDataReceived;
-            using ( _socket )
-            {
-                _socket.Dispose();
-            }
+            _socket.Dispose();
         }
 
         public string GetSetting( Manager mgr, string setting )
@@ -464,20 +450,11 @@ namespace MultiMAMConfigurationTool.Utils
             }
             Logger.LogInfo( string.Format( CultureInfo.InvariantCulture, "{0} being removed from MD list", mgr.ClassName ) );
 
-            var lockTaken = false; object obj = null;
-            try
+            lock ( _locker )
             {
-                Monitor.Enter( obj = _locker, ref lockTaken );
                 if ( _dictManagers.ContainsKey( mgr.ClassName ) )
                 {
                     _dictManagers.Remove( mgr.ClassName );
-                }
-            }
-            finally
-            {
-                if ( lockTaken )
-                {
-                    Monitor.Exit( obj );
                 }
             }
         }
@@ -567,10 +544,8 @@ namespace MultiMAMConfigurationTool.Utils
                 return;
             }
 
-            var lockTaken = false; object obj = null;
-            try
+            lock ( _locker )
             {
-                Monitor.Enter( obj = _locker, ref lockTaken );
                 if ( !_dictManagers.ContainsKey( recipientManager ) )
                 {
                     Logger.LogError( string.Format( CultureInfo.InvariantCulture, " Manager {0} not found in manager collection", recipientManager ) );
@@ -579,13 +554,6 @@ namespace MultiMAMConfigurationTool.Utils
                 // The handler runs while _locker is held, so a long call blocks routing of
                 // responses and the creation or removal of handlers.
                 _dictManagers[recipientManager].ReceiveMessageFromDataManager( message, data );
-            }
-            finally
-            {
-                if ( lockTaken )
-                {
-                    Monitor.Exit( obj );
-                }
             }
         }
 
@@ -596,7 +564,7 @@ namespace MultiMAMConfigurationTool.Utils
                 throw new ArgumentNullException( nameof(address) );
             }
 
-            Logger.LogInfo( "SetAddressAndPort: address = " + address.ToString() );
+            Logger.LogInfo( "SetAddressAndPort: address = " + address );
             _address = address;
             _socket.SetAddressAndPort( address );
         }
@@ -769,23 +737,14 @@ namespace MultiMAMConfigurationTool.Utils
             // CreateDynamicManager registered the handler.
             owner = string.Format( CultureInfo.InvariantCulture, "MultiMAMConfigurationTool.{0}", owner );
 
-            var lockTaken = false; object obj = null;
-            try
+            lock ( _locker )
             {
-                Monitor.Enter( obj = _locker, ref lockTaken );
                 if ( !_dictManagers.ContainsKey( owner ) )
                 {
                     Logger.LogError( string.Format( CultureInfo.InvariantCulture, "Owner Tag {0} not found in manager collection", owner ) );
                     return;
                 }
                 _dictManagers[owner].ProcessMessage( m );
-            }
-            finally
-            {
-                if ( lockTaken )
-                {
-                    Monitor.Exit( obj );
-                }
             }
         }
 

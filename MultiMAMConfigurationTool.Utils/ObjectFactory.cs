@@ -1,15 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security;
-using System.Xml.XPath;
-using DotNetLibraries.Logging;
-using Elviria.MT4Net;
-using MAMInfoHash;
-using Path = System.IO.Path;
 
 namespace MultiMAMConfigurationTool.Utils
 {
@@ -26,37 +19,30 @@ namespace MultiMAMConfigurationTool.Utils
 				return null;
 			}
 			// Splits at the last dot, for example "A.B.C" gives assembly "A.B" and class "C". A
-			// name with no dot makes num -1, and Substring then throws.
-			int    num    = fullName.LastIndexOf( ".", StringComparison.OrdinalIgnoreCase );
-			string text   = fullName.Substring( 0,       num );
-			string text2  = fullName.Substring( num + 1 );
+			// name with no dot makes lastDot -1, and Substring then throws.
+			int    lastDot      = fullName.LastIndexOf( ".", StringComparison.OrdinalIgnoreCase );
+			string assemblyName = fullName.Substring( 0, lastDot );
+			string className    = fullName.Substring( lastDot + 1 );
 			// When the tail already begins with the prefix, the tail is taken as the full class
 			// name; otherwise it is qualified with the prefix.
-			bool   result = text2.StartsWith( text, StringComparison.OrdinalIgnoreCase );
-			object result2;
-			if ( result )
+			if ( className.StartsWith( assemblyName, StringComparison.OrdinalIgnoreCase ) )
 			{
-				result2 = CreateInstance( text, text2 );
+				return CreateInstance( assemblyName, className );
 			}
-			else
-			{
-				result2 = CreateInstance( text, string.Format( CultureInfo.InvariantCulture, "{0}.{1}", new object[] { text, text2 } ) );
-			}
-			return result2;
+			return CreateInstance( assemblyName, string.Format( CultureInfo.InvariantCulture, "{0}.{1}", assemblyName, className ) );
 		}
 
 		public static object CreateInstance( string assemblyName, string className )
 		{
 			// Builds "ClassName, AssemblyName". Type.GetType returns null if it cannot resolve the
 			// type, and then null is returned instead of throwing.
-			string assemblyQualifiedName = string.Format( CultureInfo.InvariantCulture, "{1}, {0}", new object[] { assemblyName, className } );
+			string assemblyQualifiedName = string.Format( CultureInfo.InvariantCulture, "{1}, {0}", assemblyName, className );
 			Type   type                  = Type.GetType( assemblyQualifiedName );
-			if ( ( type == null ) )
+			if ( type == null )
 			{
 				return null;
 			}
-			var obj = Activator.CreateInstance( type );
-			return obj;
+			return Activator.CreateInstance( type );
 		}
 
 		public static IList<ClassAssemblyInfo> GetInheritedImplementationsAndAssemblies( Type baseType )
