@@ -310,13 +310,13 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				// Stored as a 32-bit value in word 295 and converted through Module1.rv and
-				// Module1.rw. The next three dates use words 296 to 298.
-				return Module1.rv(*((int*)m_con_common + 295));
+				// Stored as a 32-bit value in word 295 and converted through Module1.get_datetime and
+				// Module1.set_datetime. The next three dates use words 296 to 298.
+				return Module1.get_datetime(*((int*)m_con_common + 295));
 			}
 			set
 			{
-				*((int*)m_con_common + 295) = Module1.rw(value);
+				*((int*)m_con_common + 295) = Module1.set_datetime(value);
 			}
 		}
 
@@ -324,11 +324,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return Module1.rv(*((int*)m_con_common + 296));
+				return Module1.get_datetime(*((int*)m_con_common + 296));
 			}
 			set
 			{
-				*((int*)m_con_common + 296) = Module1.rw(value);
+				*((int*)m_con_common + 296) = Module1.set_datetime(value);
 			}
 		}
 
@@ -336,11 +336,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return Module1.rv(*((int*)m_con_common + 297));
+				return Module1.get_datetime(*((int*)m_con_common + 297));
 			}
 			set
 			{
-				*((int*)m_con_common + 297) = Module1.rw(value);
+				*((int*)m_con_common + 297) = Module1.set_datetime(value);
 			}
 		}
 
@@ -348,11 +348,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return Module1.rv(*((int*)m_con_common + 298));
+				return Module1.get_datetime(*((int*)m_con_common + 298));
 			}
 			set
 			{
-				*((int*)m_con_common + 298) = Module1.rw(value);
+				*((int*)m_con_common + 298) = Module1.set_datetime(value);
 			}
 		}
 

@@ -103,10 +103,10 @@ class PumpingWorker : IPumpingHandler
         Console.WriteLine("PING time is: "+ time);
         // Reads server time over the second session too, so each ping shows whether the session
         // that has no pumping handler still answers.
-        DateTime fourth_time = m_non_pumping_manager.ServerTime();
-        Console.WriteLine("Non-Pumping PING time is: " + fourth_time);
+        DateTime non_pumping_time = m_non_pumping_manager.ServerTime();
+        Console.WriteLine("Non-Pumping PING time is: " + non_pumping_time);
     }
-};
+}
 
 
 class CheckerThread2
@@ -115,7 +115,7 @@ class CheckerThread2
     {
 
     }
-};
+}
 
 class CheckerThread
 {
@@ -158,7 +158,7 @@ class CheckerThread
                         // through to reconnect.
                         while (second_manager.Connected)
                         {
-                        };
+                        }
                         Console.WriteLine("Breaking to reconnect");
                     }
                     else
@@ -182,4 +182,4 @@ class CheckerThread
 
         Console.WriteLine("Connect Failed");
     }
-};
+}

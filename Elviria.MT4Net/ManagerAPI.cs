@@ -30,7 +30,7 @@ namespace Elviria.MT4Net {
         #region Protected members
         private unsafe CManager* manager;
         private unsafe PumpingHandler* pumping_handler;
-        private unsafe PumpingDelegateHander* pumping_delegates;
+        private unsafe PumpingDelegateHandler* pumping_delegates;
         #endregion Protected members
 
         #region Public members

@@ -44,14 +44,8 @@ namespace Elviria.MT4Net
     {
         internal unsafe static void delete(void* ptr) { NativeHelpers.Delete(ptr); }
         internal unsafe static void delete_array(void* ptr) { NativeHelpers.DeleteArray(ptr); }
-        internal unsafe static void remove_vector(void* ptr) { NativeHelpers.DeleteArray(ptr); }
-        internal unsafe static void adw(void* ptr) { NativeHelpers.DeleteArray(ptr); }
         internal static DateTime get_datetime(int time) { return NativeHelpers.ToDateTime(time); }
         internal static int set_datetime(DateTime time) { return NativeHelpers.ToTime32(time); }
-        internal static DateTime rv(int time) { return NativeHelpers.ToDateTime(time); }
-        internal static int rw(DateTime time) { return NativeHelpers.ToTime32(time); }
-        internal static DateTime einheit_time_to_net_time(int time) { return NativeHelpers.ToDateTime(time); }
-        internal static int net_time_to_einheit_time(DateTime time) { return NativeHelpers.ToTime32(time); }
     }
 
     public static class API
@@ -108,7 +102,7 @@ namespace Elviria.MT4Net
     /// <summary>
     /// As PumpingHandler, for a PumpingDelegates instance.
     /// </summary>
-    public struct PumpingDelegateHander
+    public struct PumpingDelegateHandler
     {
         public IntPtr handle;
     }
@@ -126,7 +120,7 @@ namespace std
         /// capacity passes 15, then the length at 16 and the capacity at 20. Frees the heap text when
         /// built is set and leaves an empty string of newSize characters in the buffer.
         /// </summary>
-        internal unsafe static void sy(NativeString* self, bool built, uint newSize)
+        internal unsafe static void Reset(NativeString* self, bool built, uint newSize)
         {
             byte* s = (byte*)self;
             if (built && *(uint*)(s + 20) > 15)
@@ -144,7 +138,7 @@ namespace std
         /// Assigns count characters of other from position start to self (the rest of other when
         /// count runs past its end).
         /// </summary>
-        internal unsafe static void sw(NativeString* self, NativeString* other, uint start, uint count)
+        internal unsafe static void Assign(NativeString* self, NativeString* other, uint start, uint count)
         {
             byte* o = (byte*)other;
             byte* s = (byte*)self;

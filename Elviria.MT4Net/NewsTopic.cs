@@ -37,11 +37,11 @@ namespace Elviria.MT4Net
 		public DateTime Time {
 			get
 			{
-				return Module1.rv(*((int*)m_news_topic + 1));
+				return Module1.get_datetime(*((int*)m_news_topic + 1));
 			}
 			set
 			{
-				*((int*)m_news_topic + 1) = Module1.rw(value);
+				*((int*)m_news_topic + 1) = Module1.set_datetime(value);
 			}
 		}
 

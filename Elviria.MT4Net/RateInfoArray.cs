@@ -108,13 +108,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Delete()
 		{
-			Elviria.MT4Net.Module1.remove_vector(m_rate_info_array);
+			Elviria.MT4Net.Module1.delete_array(m_rate_info_array);
 			m_rate_info_array = null;
 		}
 		
 		private void InternalDelete()
 		{
-			Elviria.MT4Net.Module1.remove_vector(m_rate_info_array);
+			Elviria.MT4Net.Module1.delete_array(m_rate_info_array);
 			m_rate_info_array = null;
 		}
 		

@@ -48,10 +48,10 @@ namespace Elviria.MT4Net
 
 		public DateTime Time {
 			get {
-				return Module1.rv(*((int*)((uint*)this.m_request_info + 2)));
+				return Module1.get_datetime(*((int*)((uint*)this.m_request_info + 2)));
 			}
 			set {
-				*((int*)((uint*)this.m_request_info + 2)) = Module1.rw(value);
+				*((int*)((uint*)this.m_request_info + 2)) = Module1.set_datetime(value);
 			}
 		}
 

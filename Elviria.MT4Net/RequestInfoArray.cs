@@ -55,7 +55,7 @@ namespace Elviria.MT4Net
 
 			RequestInfoArray m_infos;
 			int              m_index;
-		};
+		}
 
 		public virtual IEnumerator<RequestInfo> GetEnumerator()
 		{ 
@@ -94,13 +94,13 @@ namespace Elviria.MT4Net
 
 		private void ReleaseNative()
 		{
-			Module1.adw(m_request_info_array);
+			Module1.delete_array(m_request_info_array);
 			m_request_info_array = (MT4.RequestInfo*)0;
 		}
 
 		private void ReleaseNativeFinal()
 		{
-			Module1.adw(m_request_info_array);
+			Module1.delete_array(m_request_info_array);
 			m_request_info_array = (MT4.RequestInfo*)0;
 		}
 

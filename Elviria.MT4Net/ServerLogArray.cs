@@ -93,13 +93,13 @@ namespace Elviria.MT4Net
 
 		private void ReleaseNative()
 		{
-			Module1.adw(m_server_log_array);
+			Module1.delete_array(m_server_log_array);
 			m_server_log_array = (MT4.ServerLog*)0;
 		}
 
 		private void ReleaseNativeFinal()
 		{
-			Module1.adw(m_server_log_array);
+			Module1.delete_array(m_server_log_array);
 			m_server_log_array = (MT4.ServerLog*)0;
 		}
 

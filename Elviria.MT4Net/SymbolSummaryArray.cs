@@ -114,13 +114,13 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Delete()
 		{
-			Elviria.MT4Net.Module1.remove_vector(m_symbol_summary_array);
+			Elviria.MT4Net.Module1.delete_array(m_symbol_summary_array);
 			m_symbol_summary_array = null;
 		}
 		
 		private void InternalDelete()
 		{
-			Elviria.MT4Net.Module1.remove_vector(m_symbol_summary_array);
+			Elviria.MT4Net.Module1.delete_array(m_symbol_summary_array);
 			m_symbol_summary_array = null;
 		}
 		

@@ -86,11 +86,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return (einheit_time_to_net_time(*(int*)((IntPtr)m_trade_record + 32)));
+				return (get_datetime(*(int*)((IntPtr)m_trade_record + 32)));
 			}
 			set
 			{
-				*(int*)((IntPtr)m_trade_record + 32) = (net_time_to_einheit_time(value));
+				*(int*)((IntPtr)m_trade_record + 32) = (set_datetime(value));
 			}
 		}
 
@@ -146,11 +146,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return (einheit_time_to_net_time(*(int*)((IntPtr)m_trade_record + 64)));
+				return (get_datetime(*(int*)((IntPtr)m_trade_record + 64)));
 			}
 			set
 			{
-				*(int*)((IntPtr)m_trade_record + 64) = (net_time_to_einheit_time(value));
+				*(int*)((IntPtr)m_trade_record + 64) = (set_datetime(value));
 			}
 		}
 
@@ -172,11 +172,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return (einheit_time_to_net_time(*(int*)((IntPtr)m_trade_record + 72)));
+				return (get_datetime(*(int*)((IntPtr)m_trade_record + 72)));
 			}
 			set
 			{
-				*(int*)((IntPtr)m_trade_record + 72) = (net_time_to_einheit_time(value));
+				*(int*)((IntPtr)m_trade_record + 72) = (set_datetime(value));
 			}
 		}
 
@@ -393,11 +393,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return (einheit_time_to_net_time(*(int*)((IntPtr)m_trade_record + 200)));
+				return (get_datetime(*(int*)((IntPtr)m_trade_record + 200)));
 			}
 			set
 			{
-				*(int*)((IntPtr)m_trade_record + 200) = (net_time_to_einheit_time(value));
+				*(int*)((IntPtr)m_trade_record + 200) = (set_datetime(value));
 			}
 		}
 
@@ -405,7 +405,7 @@ namespace Elviria.MT4Net
 		{
 			// Symbol comes from a property, and every other value is read straight from its
 			// offset.
-			return string.Format("Order: {0}, Login: {1}, Symbol: {2}, Digits: {3}, TradeCommand: {4}, OpenTime: {5}, OpenPrice: {6}, StopLoss: {7}, TakeProfit: {8}, ConvRateOpenTime: {9}, ConvRateCloseTime: {10}, CloseTime: {11}", *(int*)((IntPtr)m_trade_record + 0), *(int*)((IntPtr)m_trade_record + 4), Symbol, *(int*)((IntPtr)m_trade_record + 20), (TradeCommand)(*(int*)((IntPtr)m_trade_record + 24)), einheit_time_to_net_time(*(int*)((IntPtr)m_trade_record + 32)), *(double*)((IntPtr)m_trade_record + 40), *(double*)((IntPtr)m_trade_record + 48), *(double*)((IntPtr)m_trade_record + 56), *(double*)((IntPtr)m_trade_record + 80), *(double*)((IntPtr)m_trade_record + 88), einheit_time_to_net_time(*(int*)((IntPtr)m_trade_record + 64)));
+			return string.Format("Order: {0}, Login: {1}, Symbol: {2}, Digits: {3}, TradeCommand: {4}, OpenTime: {5}, OpenPrice: {6}, StopLoss: {7}, TakeProfit: {8}, ConvRateOpenTime: {9}, ConvRateCloseTime: {10}, CloseTime: {11}", *(int*)((IntPtr)m_trade_record + 0), *(int*)((IntPtr)m_trade_record + 4), Symbol, *(int*)((IntPtr)m_trade_record + 20), (TradeCommand)(*(int*)((IntPtr)m_trade_record + 24)), get_datetime(*(int*)((IntPtr)m_trade_record + 32)), *(double*)((IntPtr)m_trade_record + 40), *(double*)((IntPtr)m_trade_record + 48), *(double*)((IntPtr)m_trade_record + 56), *(double*)((IntPtr)m_trade_record + 80), *(double*)((IntPtr)m_trade_record + 88), get_datetime(*(int*)((IntPtr)m_trade_record + 64)));
 		}
 
 		/// <summary>

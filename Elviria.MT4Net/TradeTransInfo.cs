@@ -126,12 +126,12 @@ namespace Elviria.MT4Net
 
 		public DateTime Expiration {
 			get {
-				// Stored as a 32-bit value in word 22 (byte 88) and converted through Module1.rv
-				// and Module1.rw. CRC follows in word 23 (byte 92).
-				return Module1.rv(*((int*)((uint*)this.m_trade_trans_info + 22)));
+				// Stored as a 32-bit value in word 22 (byte 88) and converted through Module1.get_datetime
+				// and Module1.set_datetime. CRC follows in word 23 (byte 92).
+				return Module1.get_datetime(*((int*)((uint*)this.m_trade_trans_info + 22)));
 			}
 			set {
-				*((int*)((uint*)this.m_trade_trans_info + 22)) = Module1.rw(value);
+				*((int*)((uint*)this.m_trade_trans_info + 22)) = Module1.set_datetime(value);
 			}
 		}
 
@@ -162,7 +162,7 @@ namespace Elviria.MT4Net
 			a[9] = *(double*)(((Byte*)this.m_trade_trans_info) + 44);
 			a[10] = *((int*)((uint*)this.m_trade_trans_info + 13));
 			a[11] = Comment;
-			DateTime expires = Module1.rv(*( (int*)((uint*)this.m_trade_trans_info + 22)));
+			DateTime expires = Module1.get_datetime(*( (int*)((uint*)this.m_trade_trans_info + 22)));
 			a[12] = expires;
 			a[13] = *((int*)((uint*)this.m_trade_trans_info + 23));
 			return String.Format("Type: {0}, Reserved: {1}, TradeCommand: {2}, Order: {3}, OrderBy: {4}, Symbol: {5}, Volume: {6}, Price: {7}, SL: {8}, TP: {9}, IEDeviation: {10}, Comment: {11}, Expiration: {12}, CRC: {13}", a);

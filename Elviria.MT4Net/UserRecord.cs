@@ -120,11 +120,11 @@ namespace Elviria.MT4Net
 			{
 				// The native field is a 32-bit int; the Module1 helpers convert between it and
 				// DateTime in both directions.
-				return (einheit_time_to_net_time(*(int*)((IntPtr)m_user_record + 668)));
+				return (get_datetime(*(int*)((IntPtr)m_user_record + 668)));
 			}
 			set
 			{
-				*(int*)((IntPtr)m_user_record + 668) = (net_time_to_einheit_time(value));
+				*(int*)((IntPtr)m_user_record + 668) = (set_datetime(value));
 			}
 		}
 
@@ -132,11 +132,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return (einheit_time_to_net_time(*(int*)((IntPtr)m_user_record + 672)));
+				return (get_datetime(*(int*)((IntPtr)m_user_record + 672)));
 			}
 			set
 			{
-				*(int*)((IntPtr)m_user_record + 672) = (net_time_to_einheit_time(value));
+				*(int*)((IntPtr)m_user_record + 672) = (set_datetime(value));
 			}
 		}
 
@@ -168,11 +168,11 @@ namespace Elviria.MT4Net
 		{
 			get
 			{
-				return (einheit_time_to_net_time(*(int*)((IntPtr)m_user_record + 684)));
+				return (get_datetime(*(int*)((IntPtr)m_user_record + 684)));
 			}
 			set
 			{
-				*(int*)((IntPtr)m_user_record + 684) = (net_time_to_einheit_time(value));
+				*(int*)((IntPtr)m_user_record + 684) = (set_datetime(value));
 			}
 		}
 
@@ -318,7 +318,7 @@ namespace Elviria.MT4Net
 		{
 			// Reads the native fields directly by offset and the remaining ones through
 			// properties, so the offsets here must stay in step with the properties above.
-			return string.Format("Login: {0}, Group: {1}, Password: {2}, Enable: {3}, Name: {4}, Comment: {5}, Country: {6}, City: {7}, State: {8}, Zipcode: {9}, Address: {10}, Phone: {11}, Email: {12}, Id: {13}, Status: {14}, RegDate: {15}, LastDate: {16}, Leverage: {17}, AgentAccount: {18}, Timestamp: {19}, Balance: {20}, PrevMonthBalance: {21}, PrevBalance: {22}, Credit: {23}, Interestrate: {24}, Taxes: {25}, PrevmonthEquity: {26}, PrevEquity: {27}", *(int*)((IntPtr)m_user_record + 0), new string((SByte*)((IntPtr)m_user_record + 4)), new string((SByte*)((IntPtr)m_user_record + 20)), *(int*)((IntPtr)m_user_record + 36) != 0, new string((SByte*)((IntPtr)m_user_record + 108)), Comment, Country, City, State, Zipcode, Address, Phone, Email, Id, Status, einheit_time_to_net_time(*(int*)((IntPtr)m_user_record + 668)), einheit_time_to_net_time(*(int*)((IntPtr)m_user_record + 672)), *(int*)((IntPtr)m_user_record + 676), *(int*)((IntPtr)m_user_record + 680), einheit_time_to_net_time(*(int*)((IntPtr)m_user_record + 684)), *(double*)((IntPtr)m_user_record + 696), *(double*)((IntPtr)m_user_record + 704), *(double*)((IntPtr)m_user_record + 712), *(double*)((IntPtr)m_user_record + 720), *(double*)((IntPtr)m_user_record + 728), *(double*)((IntPtr)m_user_record + 736), *(double*)((IntPtr)m_user_record + 744), *(double*)((IntPtr)m_user_record + 752));
+			return string.Format("Login: {0}, Group: {1}, Password: {2}, Enable: {3}, Name: {4}, Comment: {5}, Country: {6}, City: {7}, State: {8}, Zipcode: {9}, Address: {10}, Phone: {11}, Email: {12}, Id: {13}, Status: {14}, RegDate: {15}, LastDate: {16}, Leverage: {17}, AgentAccount: {18}, Timestamp: {19}, Balance: {20}, PrevMonthBalance: {21}, PrevBalance: {22}, Credit: {23}, Interestrate: {24}, Taxes: {25}, PrevmonthEquity: {26}, PrevEquity: {27}", *(int*)((IntPtr)m_user_record + 0), new string((SByte*)((IntPtr)m_user_record + 4)), new string((SByte*)((IntPtr)m_user_record + 20)), *(int*)((IntPtr)m_user_record + 36) != 0, new string((SByte*)((IntPtr)m_user_record + 108)), Comment, Country, City, State, Zipcode, Address, Phone, Email, Id, Status, get_datetime(*(int*)((IntPtr)m_user_record + 668)), get_datetime(*(int*)((IntPtr)m_user_record + 672)), *(int*)((IntPtr)m_user_record + 676), *(int*)((IntPtr)m_user_record + 680), get_datetime(*(int*)((IntPtr)m_user_record + 684)), *(double*)((IntPtr)m_user_record + 696), *(double*)((IntPtr)m_user_record + 704), *(double*)((IntPtr)m_user_record + 712), *(double*)((IntPtr)m_user_record + 720), *(double*)((IntPtr)m_user_record + 728), *(double*)((IntPtr)m_user_record + 736), *(double*)((IntPtr)m_user_record + 744), *(double*)((IntPtr)m_user_record + 752));
 		}
 
 		/// <summary>

@@ -15,27 +15,6 @@ internal class WrapperGlobals
         return (int)ts.TotalSeconds;
     }
 
-    internal static int ToUnixTime2(DateTime dt)
-    {
-        DateTime t2 = new DateTime(1970, 1, 1);
-        TimeSpan ts2 = dt - t2;
-        return (int)ts2.TotalSeconds;
-    }
-
-    internal static int ToUnixTime3(DateTime dt)
-    {
-        DateTime t3 = new DateTime(1970, 1, 1);
-        TimeSpan ts3 = dt - t3;
-        return (int)ts3.TotalSeconds;
-    }
-
-    internal static int ToUnixTime4(DateTime dt)
-    {
-        DateTime t4 = new DateTime(1970, 1, 1);
-        TimeSpan ts4 = dt - t4;
-        return (int)ts4.TotalSeconds;
-    }
-
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool HasManagerInterface(CManager* manager)
     {

@@ -29,8 +29,8 @@ namespace std
         {
             *(int*)((byte*)self + 16) = 0;
             *(int*)((byte*)self + 20) = 0;
-            Module1.sy(self, false, 0u);
-            Module1.sw(self, other, 0u, uint.MaxValue);
+            Module1.Reset(self, false, 0u);
+            Module1.Assign(self, other, 0u, uint.MaxValue);
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace std
         [SpecialName]
         public unsafe static void Destruct(NativeString* self)
         {
-            Module1.sy(self, true, 0u);
+            Module1.Reset(self, true, 0u);
         }
     }
 }
