@@ -150,10 +150,8 @@ namespace MultiMAMConfigurationTool
                     var masterOrder = (int) data;
                     PostMessageToUI("SetOrderHeader", masterOrder);
 
-                    bool lockTaken = false;
-                    try
+                    lock (_locker)
                     {
-                        Monitor.Enter(_locker, ref lockTaken);
                         if (_mapOfMasterToSubOrders.ContainsKey(masterOrder))
                         {
                             // GetSubOrdersForMasterOrder takes the same lock again; Monitor is
@@ -165,21 +163,11 @@ namespace MultiMAMConfigurationTool
                             PostMessageToUI("GetSubOrders", masterOrder);
                         }
                     }
-                    finally
-                    {
-                        if (lockTaken) Monitor.Exit(_locker);
-                    }
                     break;
                 case "ClearCollection":
-                    bool lockTaken2 = false;
-                    try
+                    lock (_locker)
                     {
-                        Monitor.Enter(_locker, ref lockTaken2);
                         _mapOfMasterToSubOrders.Clear();
-                    }
-                    finally
-                    {
-                        if (lockTaken2) Monitor.Exit(_locker);
                     }
                     PostMessageToUI("ClearSubOrders", "ClearCollection");
                     break;
@@ -235,20 +223,14 @@ namespace MultiMAMConfigurationTool
 
         private List<OrdersData> GetSubOrdersForMasterOrder(int masterOrder)
         {
-            bool lockTaken = false;
-            try
+            lock (_locker)
             {
-                Monitor.Enter(_locker, ref lockTaken);
                 if (!_mapOfMasterToSubOrders.ContainsKey(masterOrder))
                 {
                     log.Info(String.Format(CultureInfo.InvariantCulture, "Master Order {0} not found in Suborder collection", masterOrder));
                     return new List<OrdersData>();
                 }
                 return new List<OrdersData>(_mapOfMasterToSubOrders[masterOrder]);
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(_locker);
             }
         }
 
@@ -263,11 +245,8 @@ namespace MultiMAMConfigurationTool
             //"subOrders/subOrder1/subSymbol" term used for string concatenation
             var subOrderCount = int.Parse(Director.GetTag(data, Commands.TagSubOrderCount, String.Empty), CultureInfo.InvariantCulture);
 
-            bool lockTaken = false;
-            try
+            lock (_locker)
             {
-                Monitor.Enter(_locker, ref lockTaken);
-
                 if (!_mapOfMasterToSubOrders.ContainsKey(masterOrder))
                 {
                     _mapOfMasterToSubOrders.Add(masterOrder, new List<OrdersData>());
@@ -280,10 +259,6 @@ namespace MultiMAMConfigurationTool
                     _mapOfMasterToSubOrders[masterOrder].Add(GetIndividualOrderData(data, String.Format(CultureInfo.InvariantCulture, "{0}/{1}{2}/", Commands.TagSubOrders, Commands.TagSubOrder, i)));
                 }
                 return new List<OrdersData>(_mapOfMasterToSubOrders[masterOrder]);
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(_locker);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -79,10 +78,8 @@ namespace MultiMAMConfigurationTool
                         else
                         {
                             SelectOrdersText.Visibility = Visibility.Collapsed;
-                            bool lockTaken = false;
-                            try
+                            lock (_locker)
                             {
-                                Monitor.Enter(_locker, ref lockTaken);
                                 if (_subOrders.Count > 0)
                                 {
                                     _subOrders.Clear();
@@ -94,10 +91,6 @@ namespace MultiMAMConfigurationTool
                                 {
                                     _subOrders.Add(sub);
                                 }
-                            }
-                            finally
-                            {
-                                if (lockTaken) Monitor.Exit(_locker);
                             }
                         }
                     }
@@ -168,18 +161,12 @@ namespace MultiMAMConfigurationTool
 
         private void ClearSubOrders()
         {
-            bool lockTaken = false;
-            try
+            lock (_locker)
             {
-                Monitor.Enter(_locker, ref lockTaken);
                 if (_subOrders.Count > 0)
                 {
                     _subOrders.Clear();
                 }
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(_locker);
             }
             SelectOrdersText.Visibility = Visibility.Visible;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -71,10 +70,8 @@ namespace MultiMAMConfigurationTool
                             }
                             else
                             {
-                                bool lockTaken = false;
-                                try
+                                lock (_locker)
                                 {
-                                    Monitor.Enter(_locker, ref lockTaken);
                                     if (_subOrders.Count > 0)
                                     {
                                         _subOrders.Clear();
@@ -84,10 +81,6 @@ namespace MultiMAMConfigurationTool
                                     {
                                         _subOrders.Add(sub);
                                     }
-                                }
-                                finally
-                                {
-                                    if (lockTaken) Monitor.Exit(_locker);
                                 }
                             }
                         }
@@ -149,18 +142,12 @@ namespace MultiMAMConfigurationTool
 
         private void ClearSubOrders()
         {
-            bool lockTaken = false;
-            try
+            lock (_locker)
             {
-                Monitor.Enter(_locker, ref lockTaken);
                 if (_subOrders.Count > 0)
                 {
                     _subOrders.Clear();
                 }
-            }
-            finally
-            {
-                if (lockTaken) Monitor.Exit(_locker);
             }
         }
 
