@@ -457,12 +457,12 @@ namespace MultiMAMConfigurationTool
 
         #region Public Properties
 
-        public static readonly DependencyProperty SelectedRow_Property = DependencyProperty.Register("SelectedRow", typeof(object), typeof(AllocationsUserControlV2));
+        public static readonly DependencyProperty SelectedRowProperty = DependencyProperty.Register("SelectedRow", typeof(object), typeof(AllocationsUserControlV2));
 
         public object SelectedRow
         {
-            get => GetValue(SelectedRow_Property);
-            set => SetValue(SelectedRow_Property, value);
+            get => GetValue(SelectedRowProperty);
+            set => SetValue(SelectedRowProperty, value);
         }
 
         #endregion

@@ -16,7 +16,7 @@ namespace MultiMAMConfigurationTool
         private Visibility _VisibilityColumnSwap;
         private Visibility _VisibilityColumnTP;
         private Visibility _VisibilityColumnSL;
-        private Visibility _VisibilityColumnLotOpenPrice;
+        private Visibility _VisibilityColumnOpenPrice;
         private Visibility _VisibilityColumnOpenTime;
         private Visibility _VisibilityColumnVolume;
         private Visibility _VisibilityColumnType;
@@ -37,8 +37,6 @@ namespace MultiMAMConfigurationTool
             VisibilityColumnType = Visibility.Visible;
             VisibilityColumnVolume = Visibility.Visible;
             VisibilityColumnOpenTime = Visibility.Visible;
-            // The property name is OpenPrice, but its backing field is
-            // _VisibilityColumnLotOpenPrice.
             VisibilityColumnOpenPrice = Visibility.Visible;
             VisibilityColumnSL = Visibility.Visible;
             VisibilityColumnTP = Visibility.Visible;
@@ -98,10 +96,8 @@ namespace MultiMAMConfigurationTool
 
         public Visibility VisibilityColumnOpenPrice
         {
-            get { return _VisibilityColumnLotOpenPrice; }
-            // Notifies under "VisibilityColumnOpenPrice", which matches the public property name
-            // rather than the field name.
-            set { this.SetProperty(ref _VisibilityColumnLotOpenPrice, value, "VisibilityColumnOpenPrice"); }
+            get { return _VisibilityColumnOpenPrice; }
+            set { this.SetProperty(ref _VisibilityColumnOpenPrice, value, "VisibilityColumnOpenPrice"); }
         }
 
         public Visibility VisibilityColumnOpenTime

@@ -23,7 +23,7 @@ namespace MultiMAMConfigurationTool.Models
         private int _lotFactor;
         private string _margin = string.Empty;
         private string _name = string.Empty;
-        private bool _riskFactorVisiblity;
+        private bool _riskFactorVisibility;
         /// <summary>
         /// Starts true, matching the header context default.
         /// </summary>
@@ -154,10 +154,10 @@ namespace MultiMAMConfigurationTool.Models
 
         public bool RiskFactorVisibility
         {
-            get { return _riskFactorVisiblity; }
+            get { return _riskFactorVisibility; }
             set
             {
-                _riskFactorVisiblity = value;
+                _riskFactorVisibility = value;
                 Notify("RiskFactorVisibility");
             }
         }
