@@ -35,7 +35,7 @@ namespace Elviria.MT4Net
 			}
 			set
 			{
-				*(int*)((IntPtr)m_con_plugin + 644) = (value == true ? 1 : 0);
+				*(int*)((IntPtr)m_con_plugin + 644) = (value ? 1 : 0);
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace Elviria.MT4Net
 			}
 			set
 			{
-				*(int*)((IntPtr)m_con_plugin + 648) = (value == true ? 1 : 0);
+				*(int*)((IntPtr)m_con_plugin + 648) = (value ? 1 : 0);
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace Elviria.MT4Net
 			}
 			set
 			{
-				*(int*)((IntPtr)m_con_plugin + 652) = (value == true ? 1 : 0);
+				*(int*)((IntPtr)m_con_plugin + 652) = (value ? 1 : 0);
 			}
 		}
 
@@ -68,12 +68,12 @@ namespace Elviria.MT4Net
 		{
 			if (disposing) {
 				if (m_owner)
-					delete((void*)m_con_plugin);
+					delete(m_con_plugin);
 				m_con_plugin = null;
 			}
 			else {
 				if (m_owner)
-					delete((void*)m_con_plugin);
+					delete(m_con_plugin);
 				m_con_plugin = null;
 			}
 		}

@@ -51,11 +51,11 @@ namespace Elviria.MT4Net
 		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing) {
-				delete((void*)m_group_command_info);
+				delete(m_group_command_info);
 				m_group_command_info = null;
 			}
 			else {
-				delete((void*)m_group_command_info);
+				delete(m_group_command_info);
 				m_group_command_info = null;
 			}
 		}

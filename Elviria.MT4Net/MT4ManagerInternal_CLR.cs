@@ -103,7 +103,7 @@ namespace Elviria.MT4Net
          public virtual bool MoveNext()
          {
             m_index = m_index + 1;
-            return m_index < m_infos.Length ? true : false;
+            return m_index < m_infos.Length;
          }
 
          ConSymbolGroup IEnumerator<ConSymbolGroup>.Current
@@ -234,17 +234,13 @@ namespace Elviria.MT4Net
       public bool Show
       {
          // Any nonzero native value reads as true; the setter always stores 1 or 0.
-         get { return m_group_security->show == 0 ? false : true; }
-         set
-         {
-            int show = value == false ? 0 : 1;
-            m_group_security->show = show;
-         }
+         get { return m_group_security->show != 0; }
+         set { m_group_security->show = value ? 1 : 0; }
       }
 
       public bool Trade
       {
-         get { return m_group_security->trade == 0 ? false : true; }
+         get { return m_group_security->trade != 0; }
          set { m_group_security->trade = value ? 1 : 0; }
       }
 
@@ -322,7 +318,7 @@ namespace Elviria.MT4Net
 
       public bool Confirmation
       {
-         get { return m_group_security->confirmation == 0 ? false : true; }
+         get { return m_group_security->confirmation != 0; }
          set { m_group_security->confirmation = value ? 1 : 0; }
       }
 
@@ -334,7 +330,7 @@ namespace Elviria.MT4Net
 
       public bool IEQuickMode
       {
-         get { return m_group_security->ie_quick_mode == 0 ? false : true; }
+         get { return m_group_security->ie_quick_mode != 0; }
          set { m_group_security->ie_quick_mode = value ? 1 : 0; }
       }
 
@@ -360,7 +356,7 @@ namespace Elviria.MT4Net
 
       public bool FreemarginMode
       {
-         get { return m_group_security->freemargin_mode == 0 ? false : true; }
+         get { return m_group_security->freemargin_mode != 0; }
          set { m_group_security->freemargin_mode = value ? 1 : 0; }
       }
 
@@ -442,7 +438,7 @@ namespace Elviria.MT4Net
          public virtual bool MoveNext()
          {
             m_index = m_index + 1;
-            return m_index < m_infos.Length ? true : false;
+            return m_index < m_infos.Length;
          }
 
          GroupSecurity IEnumerator<GroupSecurity>.Current
@@ -645,7 +641,7 @@ namespace Elviria.MT4Net
          public virtual bool MoveNext()
          {
             m_index = m_index + 1;
-            return m_index < m_infos.Length ? true : false;
+            return m_index < m_infos.Length;
          }
 
          TickInfo IEnumerator<TickInfo>.Current

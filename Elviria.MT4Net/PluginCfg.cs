@@ -26,12 +26,12 @@ namespace Elviria.MT4Net
 				// Array elements are built from interior pointers of a PluginCfgArray block, which
 				// they do not own, so their disposal frees nothing.
 				if (m_owner)
-					delete((void*)m_plugin);
+					delete(m_plugin);
 				m_plugin = null;
 			}
 			else {
 				if (m_owner)
-					delete((void*)m_plugin);
+					delete(m_plugin);
 				m_plugin = null;
 			}
 		}

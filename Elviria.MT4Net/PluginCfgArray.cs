@@ -120,12 +120,12 @@ namespace Elviria.MT4Net
 			if (disposing) {
 				// Resets the size as well as the pointer, so after disposal Length is 0 and
 				// enumeration yields nothing.
-				delete_array((void*)m_config_array);
+				delete_array(m_config_array);
 				m_config_array = null;
 				m_config_array_size = 0;
 			}
 			else {
-				delete_array((void*)m_config_array);
+				delete_array(m_config_array);
 				m_config_array = null;
 				m_config_array_size = 0;
 			}

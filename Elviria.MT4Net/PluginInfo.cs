@@ -36,12 +36,12 @@ namespace Elviria.MT4Net
 			if (disposing) {
 				// A wrapper from ConPlugin.Info points inside a larger block and frees nothing.
 				if (m_owner)
-					delete((void*)m_plugin_info);
+					delete(m_plugin_info);
 				m_plugin_info = null;
 			}
 			else {
 				if (m_owner)
-					delete((void*)m_plugin_info);
+					delete(m_plugin_info);
 				m_plugin_info = null;
 			}
 		}

@@ -416,12 +416,12 @@ namespace Elviria.MT4Net
 		{
 			if (disposing) {
 				if (m_owner)
-					delete((void*)m_trade_record);
+					delete(m_trade_record);
 				m_trade_record = null;
 			}
 			else {
 				if (m_owner)
-					delete((void*)m_trade_record);
+					delete(m_trade_record);
 				m_trade_record = null;
 			}
 		}

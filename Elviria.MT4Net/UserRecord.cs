@@ -62,7 +62,7 @@ namespace Elviria.MT4Net
 			}
 			set
 			{
-				*(int*)((IntPtr)m_user_record + 36) = (value == true ? 1 : 0);
+				*(int*)((IntPtr)m_user_record + 36) = (value ? 1 : 0);
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace Elviria.MT4Net
 			}
 			set
 			{
-				*(int*)((IntPtr)m_user_record + 40) = (value == true ? 1 : 0);
+				*(int*)((IntPtr)m_user_record + 40) = (value ? 1 : 0);
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace Elviria.MT4Net
 			}
 			set
 			{
-				*(int*)((IntPtr)m_user_record + 44) = (value == true ? 1 : 0);
+				*(int*)((IntPtr)m_user_record + 44) = (value ? 1 : 0);
 			}
 		}
 
@@ -332,12 +332,12 @@ namespace Elviria.MT4Net
 				// The pointer is set to null right after delete, so a second Dispose call passes
 				// null rather than the freed address.
 				if (m_owner)
-					delete((void*)m_user_record);
+					delete(m_user_record);
 				m_user_record = null;
 			}
 			else {
 				if (m_owner)
-					delete((void*)m_user_record);
+					delete(m_user_record);
 				m_user_record = null;
 			}
 		}

@@ -118,11 +118,11 @@ namespace Elviria.MT4Net
 			if (disposing) {
 				// Unlike PluginCfgArray, the size is not reset here, so Length keeps its old value
 				// after disposal.
-				delete_array((void*)m_user_record_array);
+				delete_array(m_user_record_array);
 				m_user_record_array = null;
 			}
 			else {
-				delete_array((void*)m_user_record_array);
+				delete_array(m_user_record_array);
 				m_user_record_array = null;
 			}
 		}
