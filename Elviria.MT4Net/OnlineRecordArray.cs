@@ -37,7 +37,7 @@ namespace Elviria.MT4Net
 				{
 					// Element address is block start plus i times the record size; the wrapper
 					// borrows memory owned by this array.
-					return new OnlineRecord((MT4.OnlineRecord*) (((System.Int64)m_symbol_info_array) + i * sizeof(MT4.OnlineRecord)), false);
+					return new OnlineRecord(m_online_record_array + i, false);
 				}
 				throw new IndexOutOfRangeException();
 			}
@@ -94,11 +94,11 @@ namespace Elviria.MT4Net
 			get { return m_array_size; }
 		}
 		
-		private MT4.OnlineRecord* m_symbol_info_array;
+		private MT4.OnlineRecord* m_online_record_array;
 		private System.Int32 m_array_size;
 		public OnlineRecordArray()
 		{
-			m_symbol_info_array = null;
+			m_online_record_array = null;
 			m_array_size = 0;
 		}
 		
@@ -107,14 +107,14 @@ namespace Elviria.MT4Net
 		/// </summary>
 		private void Delete()
 		{
-			Elviria.MT4Net.Module1.delete_array(m_symbol_info_array);
-			m_symbol_info_array = null;
+			Elviria.MT4Net.Module1.delete_array(m_online_record_array);
+			m_online_record_array = null;
 		}
 		
 		private void InternalDelete()
 		{
-			Elviria.MT4Net.Module1.delete_array(m_symbol_info_array);
-			m_symbol_info_array = null;
+			Elviria.MT4Net.Module1.delete_array(m_online_record_array);
+			m_online_record_array = null;
 		}
 		
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions] protected virtual void Dispose([MarshalAsAttribute(UnmanagedType.U1)] bool bDisposing)

@@ -38,7 +38,7 @@ namespace Elviria.MT4Net
 				{
 					// Bar i sits at block start plus i times the bar size; the returned wrapper
 					// borrows this array's memory.
-					return new RateInfo((MT4.RateInfo*) (((System.Int64)m_rate_info_array) + i * sizeof(MT4.RateInfo)), false);
+					return new RateInfo(m_rate_info_array + i, false);
 				}
 				throw new IndexOutOfRangeException();
 			}

@@ -41,7 +41,7 @@ namespace Elviria.MT4Net
 					// Address arithmetic: with a 64-byte record, i = 3 points 192 bytes past the
 					// block start. The returned wrapper points inside this block, so it must not
 					// outlive the array.
-					return new SymbolSummary((MT4.SymbolSummary*) (((System.Int64)m_symbol_summary_array) + i * sizeof(MT4.SymbolSummary)), false);
+					return new SymbolSummary(m_symbol_summary_array + i, false);
 				}
 				throw new IndexOutOfRangeException();
 			}
